@@ -1,0 +1,6 @@
+namespace TellaZa.Common.Bto;
+
+public class SaveSalesOrderResponseData
+{
+    public int Id { get; set; }
+}

@@ -1,0 +1,8 @@
+namespace TellaZa.Common.Exceptions;
+
+public class ForbiddenException : Exception
+{
+    public ForbiddenException(string message) : base(message)
+    {
+    }
+}

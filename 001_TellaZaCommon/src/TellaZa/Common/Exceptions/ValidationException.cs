@@ -1,0 +1,9 @@
+namespace TellaZa.Common.Exceptions;
+
+public class ValidationException : Exception
+{
+    public ValidationException(string message)
+        : base(message)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace TellaZa.Common.Global;
+
+public static class GlobalVariables
+{
+    public static string integraSellWebApiUrlPrefix = "";
+}

@@ -1,0 +1,8 @@
+namespace TellaZa.Common.Exceptions;
+
+public class NotFoundException : Exception
+{
+    public NotFoundException(string message) : base(message)
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace TellaZa.Common.Exceptions;
+
+public class UnauthorizedException : Exception
+{
+    public UnauthorizedException(string message) : base(message)
+    {
+    }
+}

@@ -1,0 +1,14 @@
+namespace TellaZa.Common.Extensions;
+
+public static class NumberExtensions
+{
+    public static string ToPrice(this decimal number)
+    {
+        return $"${number:F2}";
+    }
+    
+    public static string ToPrice(this decimal? number)
+    {
+        return $"${number:F2}";
+    }
+}

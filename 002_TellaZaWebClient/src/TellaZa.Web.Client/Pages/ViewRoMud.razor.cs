@@ -1,0 +1,139 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.JSInterop;
+using MudBlazor;
+using System.Net.Http.Json;
+using TellaZa.Common.Dto;
+using TellaZa.Web.Client.Components;
+using TellaZa.Common.Extensions;
+
+namespace TellaZa.Web.Client.Pages;
+
+[Route("/ViewRoMud")]
+public partial class ViewRoMud : BaseComponent
+{
+	[Inject] IDialogService DialogService { get; set; } = default!;
+	[Inject] IJSRuntime JSRuntime { get; set; } = default!;
+
+	string? roError;
+	string? calculateError;
+	string? queueError;
+	string? saveError;
+	ReplenishmentOrder? ro;
+	string ponInput = "";
+	List<OrderLine>? calculatedLines;
+	List<Order>? queuedOrders;
+
+	bool ponDirty => ponInput != (ro?.PurchaseOrderNumber ?? "");
+
+	Severity statusSeverity => ro?.Status == "Pending" ? Severity.Success : Severity.Warning;
+
+	protected override async Task OnInitializedAsync()
+	{
+		await LoadReplenishmentOrder();
+	}
+
+	async Task LoadReplenishmentOrder()
+	{
+		roError = null;
+		ro = null;
+
+		try
+		{
+			var pendingRo = await GetFromServer<ReplenishmentOrder>("ReplenishmentOrder/GetPending");
+
+			ro = pendingRo;
+			ponInput = ro.PurchaseOrderNumber ?? "";
+		}
+		catch (System.Exception ex)
+		{
+			roError = ex.Message;
+		}
+
+		if (ro != null)
+		{
+			var linePricesTask = LoadCalculatedLines();
+			var queuedTask = LoadQueuedOrders();
+
+			await Task.WhenAll(linePricesTask, queuedTask);
+		}
+	}
+
+	async Task LoadCalculatedLines()
+	{
+		calculateError = null;
+		calculatedLines = null;
+		try
+		{
+			var lines = await GetFromServer<List<OrderLine>>("ReplenishmentOrder/CalculateLines");
+
+			calculatedLines = lines;
+		}
+		catch (Exception ex)
+		{
+			calculateError = ex.Message;
+		}
+	}
+
+	async Task LoadLinePrices()
+	{
+	}
+
+	async Task LoadQueuedOrders()
+	{
+		queueError = null;
+		queuedOrders = null;
+		try
+		{
+			var orders = await GetFromServer<List<Order>>("ReplenishmentOrder/GetQueuedOrders");
+
+			queuedOrders = orders;
+		}
+		catch (Exception ex)
+		{
+			queueError = ex.Message;
+		}
+	}
+
+	async Task SavePon()
+	{
+		saveError = null;
+		try
+		{
+			var result = await Http.PostAsJsonAsync("ReplenishmentOrder/SavePon", ponInput);
+
+			result.EnsureSuccessStatusCode();
+
+			ro.PurchaseOrderNumber = ponInput;
+		}
+		catch (Exception ex)
+		{
+			saveError = "Unable to update PON. " + ex.Message;
+		}
+	}
+
+	async Task OpenConfirmationDialog()
+	{
+		var parameters = new DialogParameters
+		{
+			{ "Ro", ro }
+		};
+
+		// Set the dialog options
+		var options = new DialogOptions
+		{
+			CloseOnEscapeKey = true,
+		};
+
+		// Show the dialog
+		var dialog = DialogService.Show<ConfirmRushRoDialog>("Place Order Now", parameters, options);
+
+		var result = await dialog.Result;
+
+		if (!result.Canceled)
+		{
+			await LoadReplenishmentOrder();
+		}
+
+	}
+}
