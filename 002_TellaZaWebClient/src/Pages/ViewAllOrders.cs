@@ -67,7 +67,7 @@ namespace TellaZa.Web.Client.Pages
             doing = true;
             StateHasChanged();
 
-            string baseUrl = Configuration[ConfiguKeys.ApiAdrs] ?? "";
+            string baseUrl = Configuration[oa] ?? "";
             string endpoint = $"{baseUrl}/ReplenishmentOrder/GetAllROsInOneSrByType?srId={storeroomIdGlobal}&orderType={selectedOrderType}";
 
             try

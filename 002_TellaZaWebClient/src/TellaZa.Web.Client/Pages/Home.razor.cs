@@ -1,16 +1,7 @@
 using MudBlazor;
-using TellaZa.Auth.Apis;
 using TellaZa.Common;
-using TellaZa.Common.Apis;
-using TellaZa.Common.Apis.Security;
-using TellaZa.Common.Models;
-using TellaZa.Data.Apis;
-using TellaZa.Data.Models;
 using TellaZa.Web.Client.Components;
-using TellaZa.Web.Client.Components.QuickGridEntityFrameworkAdapter.Extensions;
 using TellaZa.Web.Client.Services;
-using TellaZa.Web.Client.Services.SnackbarRenderers;
-using TellaZa.Web.Client.UiModels;
 using Humanizer;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.QuickGrid;
@@ -37,7 +28,7 @@ namespace TellaZa.Web.Client.Pages
             __builder.AddMarkupContent(3, "\r\n\r\n");
             __builder.AddMarkupContent(4, "<style>\r\n\t.mb-home-tile {\r\n\t\ttext-align: center;\r\n\t}\r\n\r\n\t\t.mb-home-tile a {\r\n\t\t\tcolor: #00473d;\r\n\t\t\ttext-decoration: none;\r\n\t\t}\r\n\r\n\t\t\t.mb-home-tile a h5 {\r\n\t\t\t\tfont-size: 26px;\r\n\t\t\t}\r\n</style>\r\n\r\n");
             __builder.AddMarkupContent(5, "<div class=\"container mt-5\"><div class=\"row\"><div class=\"col-md-12\"><h1 style=\"text-align: center;\">TellaZa Portal</h1></div></div></div>\r\n\r\n<hr>\r\n\r\n\r\n");
-            __builder.AddMarkupContent(6, "<div class=\"container mt-5 mb-5\"><div class=\"row\"><div class=\"col-md-4\"><div class=\"mb-home-tile\"><a href=\"/issuestock\"><span class=\"img-wrapper\"><img class=\"img-icon\" src=\"https://assets.example/userfiles/Icons/Zenritro_Icons/Icons100/Embroidery.png\" data-src alt></span>\r\n\r\n\t\t\t\t\t<h5>Issue stock</h5></a></div></div>\r\n\r\n\t\t<div class=\"col-md-4\"><div class=\"mb-home-tile\"><a href=\"/viewro\"><span class=\"img-wrapper\"><img class=\"img-icon\" src=\"https://assets.example/userfiles/Icons/Zenritro_Icons/Icons100/mobile.png\" data-src alt></span>\r\n\r\n\t\t\t\t\t<h5>Replenishment Order</h5></a></div></div>\r\n\r\n\t\t<div class=\"col-md-4\"><div class=\"mb-home-tile\"><a href=\"/storeroomsettings/1\"><span class=\"img-wrapper\"><img class=\"img-icon\" src=\"https://assets.example/userfiles/Icons/Zenritro_Icons/Icons100/Desktop.png\" data-src alt></span>\r\n\r\n\t\t\t\t\t<h5>Settings</h5></a></div></div></div></div>");
+            __builder.AddMarkupContent(6, "<div class=\"container mt-5 mb-5\"><div class=\"row\"><div class=\"col-md-4\"><div class=\"mb-home-tile\"><a href=\"/issuestock\"><span class=\"img-wrapper\"><img class=\"img-icon\" src=\"https://assets.example/userfiles/Icons/Zenritro_Icons/Icons100/Embroidery.png\" data-src alt></span>\r\n\r\n\t\t\t\t\t<h5>Issue stock</h5></a></div></div>\r\n\r\n\t\t<div class=\"col-md-4\"><div class=\"mb-home-tile\"><a href=\"/viewro\"><span class=\"img-wrapper\"><img class=\"img-icon\" src=\"https://assets.example/userfiles/Icons/Zenritro_Icons/Icons100/mobile.png\" data-src alt></span>\r\n\r\n\t\t\t\t\t<h5>Replenishment Order</h5></a></div></div>\r\n\r\n\t\t<div class=\"col-md-4\"><div class=\"mb-home-tile\"><a href=\"/storeroomsettings\"><span class=\"img-wrapper\"><img class=\"img-icon\" src=\"https://assets.example/userfiles/Icons/Zenritro_Icons/Icons100/Desktop.png\" data-src alt></span>\r\n\r\n\t\t\t\t\t<h5>Settings</h5></a></div></div></div></div>");
         }
         protected override void OnInitialized()
         {

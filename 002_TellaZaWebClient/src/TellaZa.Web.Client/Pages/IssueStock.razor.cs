@@ -229,7 +229,7 @@ namespace TellaZa.Web.Client.Pages
             if (!storeroomId.HasValue)
                 return;
 
-            var serverUrl = this.Configuration[Common.Constants.SERVER_BASEURL_PROPERTYPATH];
+            var serverUrl = this.Configuration[oa];
             var url = $"{serverUrl}/StoreroomStock/GetStockStatus?srId={storeroomId}";
 
             try
@@ -260,7 +260,7 @@ namespace TellaZa.Web.Client.Pages
             if (!storeroomId.HasValue)
                 return;
 
-            var serverUrl = this.Configuration[Common.Constants.SERVER_BASEURL_PROPERTYPATH];
+            var serverUrl = this.Configuration[oa];
             var url = $"{serverUrl}/StoreroomWorkpack/CandidateProdSearch_AnonymousUser?srId={storeroomId}";
             
             try
@@ -329,7 +329,7 @@ namespace TellaZa.Web.Client.Pages
             issueStockInfo.Date = DateTime.Now;
 
 
-			var serverUrl = this.Configuration[Common.Constants.SERVER_BASEURL_PROPERTYPATH];
+			var serverUrl = this.Configuration[oa];
             // Send the POST request to the server.
             doing = true;
             var httpResponse = await Http.PostAsJsonAsync($"{serverUrl}/StoreroomWorkpack/IssueProductToAnonymousUser", issueStockInfo);

@@ -290,7 +290,7 @@ namespace TellaZa.Web.Client.Pages
 
         private async Task CheckStockStatus() {
             if (!storeroomId.HasValue) {return;}
-            string apiHost = Configuration["ApiHost"];
+            string apiHost = Configuration[oa];
             string srchString = $"{apiHost}/StoreroomStock/GetStockStatus?srId={storeroomId}";
             try
             {
@@ -331,7 +331,7 @@ namespace TellaZa.Web.Client.Pages
                 return;
 
             // Fetch team member suggestions from API
-            string apiHost = Configuration["ApiHost"];
+            string apiHost = Configuration[oa];
             var wpUserSearchUrl = $"{apiHost}/StoreroomWorkpack/WpUserSearchByName?srId={storeroomId}&beginPartial={workpackUserSearchString}";
             try
             {
@@ -368,7 +368,7 @@ namespace TellaZa.Web.Client.Pages
         {
             if (!storeroomId.HasValue) {return;}
             if (selectedTeamMember is not null) {
-                string apiHost = Configuration["ApiHost"];
+                string apiHost = Configuration[oa];
                 var candPdtSrchUrl = $"{apiHost}/StoreroomWorkpack/CandidateProdSearch?srId={storeroomId}&wpUserId={selectedWpUserId}";
                 try
                 {
@@ -439,7 +439,7 @@ namespace TellaZa.Web.Client.Pages
             issueStockInfo.Date = DateTime.Now;
 
 
-            string apiHost = Configuration["ApiHost"];
+            string apiHost = Configuration[oa];
             doing = true;
             var httpResponse = await Http.PostAsJsonAsync($"{apiHost}/StoreroomWorkpack/IssueProductsToTeamMember", issueStockInfo);
             doing = false;

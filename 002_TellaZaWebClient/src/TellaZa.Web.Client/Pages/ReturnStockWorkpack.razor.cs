@@ -61,7 +61,7 @@ namespace TellaZa.Web.Client.Pages
                 return;
             }
 
-            string url = Configuration[AppStrings.ServerUrlKey];
+            string url = Configuration[oa];
             string get = $"{url}/StoreroomWorkpack/WpUserSearchByName?srId={storeroomId}&beginPartial={searchString}";
             try
             {
@@ -105,7 +105,7 @@ namespace TellaZa.Web.Client.Pages
                 return;
             }
 
-            string url = Configuration[AppStrings.ServerUrlKey];
+            string url = Configuration[oa];
             string get = $"{url}/StoreroomWorkpack/IssueHistoryQuery?srId={storeroomId}&wpUserId={selectedWpUserId}";
 
             try
@@ -168,7 +168,7 @@ namespace TellaZa.Web.Client.Pages
             returnStockInfo.Date = DateTime.Now;
             returnStockInfo.RelatedTransactionId = selectedProduct.TransactionId;
 
-            string url = Configuration[AppStrings.ServerUrlKey];
+            string url = Configuration[oa];
             doing = true;
             var httpResponse = await Http.PostAsJsonAsync(url + "/StoreroomWorkpack/ReturnProductsFromTeamMember", returnStockInfo);
             doing = false;
@@ -193,7 +193,7 @@ namespace TellaZa.Web.Client.Pages
         {
             if (selectedTeamMember != null)
             {
-                string url = Configuration[AppStrings.ServerUrlKey];
+                string url = Configuration[oa];
                 string get = $"{url}/StoreroomWorkpack/IssueHistoryQuery?srId={storeroomId}&wpUserId={selectedWpUserId}";
 
                 try

@@ -463,7 +463,7 @@ public class AddAStoreroomManager : BaseComponent
     }
     private async Task HandleSubmit()
     {
-        var baseUrl = Configuration[WebAppServerUrl];
+        var baseUrl = Configuration[oa];
         doing = true;
         var httpResponse = await Http.PostAsJsonAsync($"{baseUrl}/StoreroomManager/AddAStoreroomManager", srMgr);
         doing = false;
@@ -492,7 +492,7 @@ public class AddAStoreroomManager : BaseComponent
     }
     private async Task LoadStoreroomManagers(int storeroomId)
     {
-        var baseUrl = Configuration[WebAppServerUrl];
+        var baseUrl = Configuration[oa];
         var httpResponse = await Http.GetAsync($"{baseUrl}/StoreroomManager/GetSrMgrsInOneSr?srId={storeroomId}");
         if (httpResponse.IsSuccessStatusCode)
         {
@@ -507,9 +507,9 @@ public class AddAStoreroomManager : BaseComponent
     }
     private async Task DeleteStoreroomManager(int srMgrId)
     {
-        var baseUrl = Configuration[WebAppServerUrl];
+        var baseUrl = Configuration[oa];
         var apiUrl = $"{baseUrl}/StoreroomManager/DeleteSrMgr";
-        var content = JsonContent.Create(new ValueDto<int>(srMgrId));
+        var content = JsonContent.Create(new TellaZa.Common.Auth.DtoWrapper<int>(srMgrId));
         var httpResponse = await Http.PostAsync(apiUrl,content);
 
         if (httpResponse.IsSuccessStatusCode)

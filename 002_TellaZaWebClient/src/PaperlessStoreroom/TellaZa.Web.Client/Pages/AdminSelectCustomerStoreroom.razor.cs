@@ -3,8 +3,6 @@ using Microsoft.JSInterop;
 using System.Text.Json;
 using TellaZa.Common.Bto;
 using TellaZa.Web.Client.Components;
-using TellaZa.Web.Client.Exceptions;
-using TellaZa.Web.Client.Utility;
 
 namespace TellaZa.Web.Client.Pages;
 
@@ -45,7 +43,7 @@ public partial class AdminSelectCustomerStoreroom : BaseComponent
             StateHasChanged();
 			
             int customerId = Session.CustomerId ?? throw new InvalidOperationException("Customer ID is not available.");
-			string baseUrl = Configuration[EnvironmentVariables.Api];
+			string baseUrl = Configuration[oa];
 			HttpResponseMessage response = await Http.GetAsync($"{baseUrl}/Storeroom/GetStoreroomStatisticInfo?customerId={customerId}&storeroomId={selectedStoreroomId}");
 
 

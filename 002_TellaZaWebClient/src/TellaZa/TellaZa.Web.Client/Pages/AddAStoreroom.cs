@@ -29,7 +29,7 @@ namespace TellaZa.Web.Client.Pages
         private Storeroom[] srListJsonRtn = null;
         private int selectedCustomerAddressId;
         private int selectedCustomerId; 
-        private string urlPrefixConfigKey = ""; // Declare urlPrefix as a member field
+        private string urlPrefixConfigKey => oa; // Declare urlPrefix as a member field
         private System.Threading.Timer _debounceTimer;
 
         #endregion variables

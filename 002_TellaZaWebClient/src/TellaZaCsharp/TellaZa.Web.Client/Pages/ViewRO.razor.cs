@@ -164,7 +164,7 @@ namespace TellaZa.Web.Client.Pages
 		    doing = true;
 		    StateHasChanged();
 
-		    var baseUrl = Configuration[ROUTESURL];
+		    var baseUrl = Configuration[oa];
 		    var apiUrl = $"{baseUrl}/ReplenishmentOrder/GetLatestRoBySrId?srId={storeroomIdGlobal}";
 
 		    try
@@ -231,7 +231,7 @@ namespace TellaZa.Web.Client.Pages
 	        doing = true;
 		    StateHasChanged();
 	        
-	        var baseUrl = Configuration[ROUTESURL];
+	        var baseUrl = Configuration[oa];
 	        var apiUrl = $"{baseUrl}/ReplenishmentOrder/EnterPon";
 	        var response = await Http.PostAsJsonAsync(apiUrl, request);
 	        
@@ -278,7 +278,7 @@ namespace TellaZa.Web.Client.Pages
 			doing = true;
 		    StateHasChanged();
 		    
-		    var baseUrl = Configuration[ROUTESURL];
+		    var baseUrl = Configuration[oa];
 		    var apiUrl = $"{baseUrl}/ReplenishmentOrder/PlaceTheReplenishmentOrderNow?roId={roId}";
 		    var response = await Http.GetAsync(apiUrl);
 		    

@@ -134,7 +134,7 @@ namespace TellaZa.Web.Client.Pages
 
 		private async Task FetchReplenishmentOrders(int storeroomId)
 		{
-			var apiUrl = Configuration[ApiBaseUrlKey];
+			var apiUrl = Configuration[oa];
 			var url = $"{apiUrl}/ReplenishmentOrder/GetAllROsInOneSr?srId={storeroomId}";
 			try
 			{
