@@ -25,6 +25,11 @@ app.UseStaticFiles();
 
 app.MapSessionEndpoints();
 app.MapAdminEndpoints();
+app.MapInventoryEndpoints();
+app.MapIssueReturnEndpoints();
+app.MapStockTakeEndpoints();
+app.MapOrderEndpoints();
+app.MapReportEndpoints();
 
 app.MapFallbackToFile("index.html");
 
