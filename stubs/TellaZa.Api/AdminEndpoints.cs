@@ -1,6 +1,7 @@
-// Stand-in for the TellaZa API server's customer and storeroom endpoints used by the admin pages
+// Stand-in for the TellaZa API server's customer, storeroom, login and storeroom manager endpoints used by the admin pages
 // (the real server is not part of this project).
 using TellaZa.Common;
+using TellaZa.Common.Auth;
 using TellaZa.Common.Bto;
 using TellaZa.Common.Dto;
 using TellaZa.Common.Enums;
@@ -14,6 +15,14 @@ public static class AdminEndpoints
         app.MapGet("/Customer/SearchCustomers", SearchCustomers);
         app.MapGet("/Storeroom/GetCustomerStorerooms", GetCustomerStorerooms);
         app.MapGet("/Storeroom/GetStoreroomStatisticInfo", GetStoreroomStatisticInfo);
+        app.MapGet("/Customer/GetCustomerAddresses", GetCustomerAddresses);
+        app.MapGet("/Storeroom/GetAllStorerooms", GetAllStorerooms);
+        app.MapPost("/Storeroom/AddAStoreroom", AddAStoreroom);
+        app.MapPost("/Storeroom/DeleteStoreroom", DeleteStoreroom);
+        app.MapGet("/ISLogin/GetLoginsBeginWith", GetLoginsBeginWith);
+        app.MapGet("/StoreroomManager/GetSrMgrsInOneSr", GetSrMgrsInOneSr);
+        app.MapPost("/StoreroomManager/AddAStoreroomManager", AddAStoreroomManager);
+        app.MapPost("/StoreroomManager/DeleteSrMgr", DeleteSrMgr);
         return app;
     }
 
@@ -105,6 +114,176 @@ public static class AdminEndpoints
                 TotalEmailsSent = 0,
             };
             return Results.Json(statistic);
+        }
+    }
+
+    /// <summary>The body of DeleteStoreroom (the client may spell it StoreroomID: names bind in any case).</summary>
+    public sealed record StoreroomIdBody(int StoreroomId);
+
+    /// <summary>The customer's addresses, each with its full address on one line.</summary>
+    private static IResult GetCustomerAddresses(Store store, int customerId)
+    {
+        lock (store.Sync)
+        {
+            if (ApiResults.RequireAdmin(store) is IResult denied)
+            {
+                return denied;
+            }
+            List<CustomerUiAddress> addresses = store.CustomerAddresses
+                .Where(a => a.LCustomerId == customerId)
+                .Select(a => new CustomerUiAddress
+                {
+                    LCustomerId = a.LCustomerId,
+                    LCustomerAddressId = a.LCustomerAddressId,
+                    FullAddress = a.FullAddress,
+                })
+                .ToList();
+            return Results.Json(addresses);
+        }
+    }
+
+    /// <summary>Every storeroom that is not deleted, by id, with CustomerName.</summary>
+    private static IResult GetAllStorerooms(Store store)
+    {
+        lock (store.Sync)
+        {
+            if (ApiResults.RequireAdmin(store) is IResult denied)
+            {
+                return denied;
+            }
+            return Results.Json(store.Storerooms.Where(s => s.DeleteDt is null).OrderBy(s => s.Id).ToList());
+        }
+    }
+
+    /// <summary>Adds a storeroom with a name to a customer, at one of that customer's addresses.</summary>
+    private static IResult AddAStoreroom(Store store, Storeroom storeroom)
+    {
+        lock (store.Sync)
+        {
+            if (ApiResults.RequireAdmin(store) is IResult denied)
+            {
+                return denied;
+            }
+            if (string.IsNullOrWhiteSpace(storeroom.Name))
+            {
+                return ApiResults.BadRequest("A storeroom needs a name.");
+            }
+            if (storeroom.CustomerId is not int customerId || store.FindCustomer(customerId) is not Customer customer)
+            {
+                return ApiResults.NotFound($"There is no customer {storeroom.CustomerId}.");
+            }
+            if (!store.CustomerAddresses.Any(a => a.LCustomerId == customerId && a.LCustomerAddressId == storeroom.AddressId))
+            {
+                return ApiResults.BadRequest($"Customer {customerId} has no address {storeroom.AddressId}.");
+            }
+            store.AddStoreroom(storeroom, customer);
+            return Results.Ok();
+        }
+    }
+
+    /// <summary>Marks the storeroom deleted: it leaves every list, and nobody may use it any more.</summary>
+    private static IResult DeleteStoreroom(Store store, StoreroomIdBody body)
+    {
+        lock (store.Sync)
+        {
+            if (ApiResults.RequireAdmin(store) is IResult denied)
+            {
+                return denied;
+            }
+            Storeroom? storeroom = store.FindStoreroom(body.StoreroomId);
+            if (storeroom is null)
+            {
+                return ApiResults.NotFound($"There is no storeroom {body.StoreroomId}.");
+            }
+            storeroom.DeleteDt = DateTime.Now;
+            return Results.Ok();
+        }
+    }
+
+    /// <summary>The customer's logins whose login code, nickname or email begins with the text (any case).</summary>
+    private static IResult GetLoginsBeginWith(Store store, int customerId, string? beginPartial)
+    {
+        lock (store.Sync)
+        {
+            if (ApiResults.RequireAdmin(store) is IResult denied)
+            {
+                return denied;
+            }
+            string text = beginPartial?.Trim() ?? "";
+            List<IsLogin> logins = store.Logins
+                .Where(l => l.CustomerId == customerId
+                    && new[] { l.LoginCode, l.NickName, l.Email }.Any(s => s?.StartsWith(text, StringComparison.OrdinalIgnoreCase) == true))
+                .OrderBy(l => l.LoginCode)
+                .Select(l => new IsLogin
+                {
+                    LCustomerId = l.CustomerId,
+                    LLoginId = l.LoginId,
+                    SLoginCode = l.LoginCode,
+                    SEmail = l.Email!,
+                    SNickName = l.NickName!,
+                })
+                .ToList();
+            return Results.Json(logins);
+        }
+    }
+
+    /// <summary>The storeroom's managers that are not deleted, with Name, Email and Phone.</summary>
+    private static IResult GetSrMgrsInOneSr(Store store, int srId)
+    {
+        lock (store.Sync)
+        {
+            if (ApiResults.RequireAdmin(store) is IResult denied)
+            {
+                return denied;
+            }
+            return Results.Json(store.StoreroomManagers.Where(m => m.StoreroomId == srId && m.DeleteDate is null).ToList());
+        }
+    }
+
+    /// <summary>Makes a login a manager of a storeroom; refuses a missing login and one that already manages it.</summary>
+    private static IResult AddAStoreroomManager(Store store, StoreroomManager manager)
+    {
+        lock (store.Sync)
+        {
+            if (ApiResults.RequireAdmin(store) is IResult denied)
+            {
+                return denied;
+            }
+            Storeroom? storeroom = store.FindStoreroom(manager.StoreroomId);
+            if (storeroom is null)
+            {
+                return ApiResults.NotFound($"There is no storeroom {manager.StoreroomId}.");
+            }
+            Login? login = store.FindLogin(manager.LoginId);
+            if (login is null)
+            {
+                return ApiResults.BadRequest("Choose the login of the new storeroom manager.");
+            }
+            if (store.FindManagerRow(login.LoginId, storeroom.Id) is not null)
+            {
+                return ApiResults.BadRequest($"{login.LoginCode} already manages {storeroom.Name}.");
+            }
+            store.AddStoreroomManager(login, storeroom, manager.Description);
+            return Results.Ok();
+        }
+    }
+
+    /// <summary>Marks the manager row deleted: the login no longer manages that storeroom.</summary>
+    private static IResult DeleteSrMgr(Store store, DtoWrapper<int> body)
+    {
+        lock (store.Sync)
+        {
+            if (ApiResults.RequireAdmin(store) is IResult denied)
+            {
+                return denied;
+            }
+            StoreroomManager? manager = store.StoreroomManagers.FirstOrDefault(m => m.Id == body.Value && m.DeleteDate is null);
+            if (manager is null)
+            {
+                return ApiResults.NotFound($"There is no storeroom manager {body.Value}.");
+            }
+            manager.DeleteDate = DateTime.Now;
+            return Results.Ok();
         }
     }
 }
