@@ -120,7 +120,9 @@ public class StoreroomAdminTests : PortalTest
 		Assert.Equal("Storeroom manager added successfully.", Assert.Single(Alerts));
 		page.WaitForAssertion(() => Assert.Contains("Kim Wong", page.Markup));
 		Assert.Contains("Relief manager", page.Markup);
-		Assert.Equal("Main Depot Storeroom", Assert.Single(Store.ManagedStorerooms(5)).Name);
+		Store.SignIn("kwong");
+		await Session.SyncSessionData();
+		Assert.Equal("Main Depot Storeroom", Session.CurrentStoreroomName);
 	}
 
 	[Fact]
