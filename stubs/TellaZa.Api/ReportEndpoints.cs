@@ -1,7 +1,5 @@
 // Stand-in for the TellaZa API server's report endpoints (the real server is not part of this project).
 using System.Text;
-using Microsoft.AspNetCore.Http.Features;
-using Microsoft.AspNetCore.Http.HttpResults;
 using TellaZa.Common.Bto;
 using TellaZa.Common.Dto;
 
@@ -12,16 +10,6 @@ public static class ReportEndpoints
     public static IEndpointRouteBuilder MapReportEndpoints(this IEndpointRouteBuilder app)
     {
         RouteGroupBuilder reports = app.MapGroup("/Report");
-        // The page reports a failed run by its status line: a refusal's text also becomes its reason phrase.
-        reports.AddEndpointFilter(async (context, next) =>
-        {
-            object? result = await next(context);
-            if (result is ContentHttpResult { StatusCode: >= 400, ResponseContent: string reason })
-            {
-                context.HttpContext.Features.GetRequiredFeature<IHttpResponseFeature>().ReasonPhrase = reason;
-            }
-            return result;
-        });
         reports.MapGet("/GetStoreroomReports", GetStoreroomReports);
         reports.MapPost("/RunReport", RunReport);
         reports.MapPost("/ExportReportToCsv", ExportReportToCsv);

@@ -177,7 +177,10 @@ public partial class Reports : BaseComponent
 
 			var response = await Http.PostAsJsonAsync("Report/RunReport", request) ?? throw new Exception("Unexpected null result from server when running report");
 
-			response.EnsureSuccessStatusCode();
+			if (!response.IsSuccessStatusCode)
+			{
+				throw new Exception(await response.Content.ReadAsStringAsync());
+			}
 
 			var content = await response.Content.ReadAsStringAsync();
 
