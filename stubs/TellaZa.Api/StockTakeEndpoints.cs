@@ -36,7 +36,10 @@ public static class StockTakeEndpoints
             {
                 return denied;
             }
-            return ApiResults.WithReferences(store.LastStockTake(srId));
+            // Results.Json writes no body at all for null, which the client cannot read.
+            return store.LastStockTake(srId) is StockTake last
+                ? ApiResults.WithReferences(last)
+                : Results.Text("null", "application/json");
         }
     }
 
