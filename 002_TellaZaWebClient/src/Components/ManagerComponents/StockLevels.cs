@@ -40,7 +40,7 @@ namespace TellaZa.Web.Client.Components
 			{
 				__builder.OpenElement(5, "button");
 				__builder.AddAttribute(6, "class", "btn btn-outline-success " + btnClass);
-				__builder.AddAttribute(7, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new Action(AddAlertQty)));
+				__builder.AddAttribute(7, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new Func<Task>(AddAlertQty)));
 				__builder.AddMarkupContent(8, "\r\n\t\t\t\t\tAdd Alert Threshold\r\n\t\t\t\t");
 				__builder.CloseElement();
 			}
@@ -50,7 +50,7 @@ namespace TellaZa.Web.Client.Components
 				__builder.AddAttribute(10, "class", "input-group " + inputGroupClass);
 				__builder.OpenElement(11, "button");
 				__builder.AddAttribute(12, "class", "btn btn-outline-secondary col-2");
-				__builder.AddAttribute(13, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new Action(RemoveAlertQty)));
+				__builder.AddAttribute(13, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new Func<Task>(RemoveAlertQty)));
 				__builder.AddContent(14, "X");
 				__builder.CloseElement();
 				__builder.AddMarkupContent(15, "\r\n\t\t\t\t\t");
@@ -71,7 +71,7 @@ namespace TellaZa.Web.Client.Components
 			{
 				__builder.OpenElement(25, "button");
 				__builder.AddAttribute(26, "class", "btn btn-outline-success " + btnClass);
-				__builder.AddAttribute(27, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new Action(AddTargetQty)));
+				__builder.AddAttribute(27, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new Func<Task>(AddTargetQty)));
 				__builder.AddMarkupContent(28, "\r\n\t\t\t\t\tAdd Target Stock\r\n\t\t\t\t");
 				__builder.CloseElement();
 			}
@@ -81,7 +81,7 @@ namespace TellaZa.Web.Client.Components
 				__builder.AddAttribute(30, "class", "input-group " + inputGroupClass);
 				__builder.OpenElement(31, "button");
 				__builder.AddAttribute(32, "class", "btn btn-outline-secondary col-2");
-				__builder.AddAttribute(33, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new Action(RemoveTargetQty)));
+				__builder.AddAttribute(33, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new Func<Task>(RemoveTargetQty)));
 				__builder.AddContent(34, "X");
 				__builder.CloseElement();
 				__builder.AddMarkupContent(35, "\r\n\t\t\t\t\t");
@@ -129,19 +129,27 @@ namespace TellaZa.Web.Client.Components
 		}
 
 		#region Events
-		void AddAlertQty()
-			=> Product.AlertQty = prevAlertQty;
-		void AddTargetQty()
-			=> Product.TargetQty = prevTargetQty;
-		void RemoveAlertQty()
+		async Task AddAlertQty()
+		{
+			Product.AlertQty = prevAlertQty;
+			await OnChange.InvokeAsync();
+		}
+		async Task AddTargetQty()
+		{
+			Product.TargetQty = prevTargetQty;
+			await OnChange.InvokeAsync();
+		}
+		async Task RemoveAlertQty()
 		{
 			prevAlertQty = Product.AlertQty ?? 0;
 			Product.AlertQty = null;
+			await OnChange.InvokeAsync();
 		}
-		void RemoveTargetQty()
+		async Task RemoveTargetQty()
 		{
 			prevTargetQty = Product.TargetQty ?? 0;
 			Product.TargetQty = null;
+			await OnChange.InvokeAsync();
 		}
 		async Task UpdateAlertQty(ChangeEventArgs e)
 		{
