@@ -252,6 +252,7 @@ public class InventoryTests : PortalTest
 		await SignInAs(login, 1);
 		var page = Render<StoreroomSettings>();
 		page.WaitForAssertion(() => Assert.Equal(13, page.FindAll(".SettingWrapper").Count));
+		await page.InvokeAsync(() => { }); // the load renders twice: let the second render happen first
 		return page;
 	}
 
