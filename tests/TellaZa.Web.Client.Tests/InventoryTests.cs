@@ -20,6 +20,11 @@ public class InventoryTests : PortalTest
 	async Task<IRenderedComponent<Inventory>> OpenInventory(string login, int storeroomId = 1)
 	{
 		await SignInAs(login, storeroomId);
+		return RenderInventory();
+	}
+
+	IRenderedComponent<Inventory> RenderInventory()
+	{
 		var page = Render<Inventory>();
 		page.WaitForAssertion(() => Assert.Contains("products tracked", page.Markup));
 		return page;
@@ -65,15 +70,8 @@ public class InventoryTests : PortalTest
 		var stock = Store.FindStock(2, 131);
 		Assert.NotNull(stock);
 		Assert.Equal((0, null, null), (stock.CurrentQty, stock.AlertQty, stock.TargetQty));
-		var reloaded = await OpenInventoryAgain();
+		var reloaded = RenderInventory();
 		Assert.Contains("Baseball Cap", reloaded.Find(".InventoryList").TextContent);
-	}
-
-	async Task<IRenderedComponent<Inventory>> OpenInventoryAgain()
-	{
-		var page = Render<Inventory>();
-		page.WaitForAssertion(() => Assert.Contains("products tracked", page.Markup));
-		return page;
 	}
 
 	[Fact]
@@ -123,7 +121,7 @@ public class InventoryTests : PortalTest
 
 		var stock = Store.FindStock(1, 130)!;
 		Assert.Equal((8, null), (stock.AlertQty, stock.TargetQty));
-		var reloaded = await OpenInventoryAgain();
+		var reloaded = RenderInventory();
 		Assert.Equal("8", Product(reloaded, "Hi-Vis Vest").QuerySelector(".AlertQty input")!.GetAttribute("value"));
 	}
 
