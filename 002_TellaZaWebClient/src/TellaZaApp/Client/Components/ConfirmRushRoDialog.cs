@@ -154,7 +154,7 @@ public class ConfirmRushRoDialog : BaseComponent
 	private void AfterSubmit()
 	{
 		submitting = false;
-		submitted = true;
+		submitted = error == null;
 
 		if (MudDialog != null)
 		{

@@ -81,7 +81,7 @@ namespace TellaZa.Web.Client.Pages
 						storeroomOptions.Add(new KeyValuePair<string, int>(storeroom.Name ?? "", storeroom.Id));
 					}
 
-					selectedStoreroom = storeroomOptions.FirstOrDefault().Key;
+					selectedStoreroom = storeroomOptions.FirstOrDefault().Value.ToString();
 					await HandleStoreroomChange(storeroomOptions.FirstOrDefault().Value);
 				}
 				else
