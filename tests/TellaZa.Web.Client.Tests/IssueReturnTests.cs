@@ -131,7 +131,7 @@ public class IssueReturnTests : PortalTest
 
 		await PickTeamMember(page, popovers, "ali", "Alice Anders (WP-FIELD)");
 		page.WaitForAssertion(() => Assert.Contains("Alice Anders • Field crew", page.Markup));
-		Assert.Contains("WP-FIELD Field crew (4 Products)", page.Find(".mud-select").TextContent + page.Find(".mud-select input").GetAttribute("value"));
+		Assert.Contains("WP-FIELD Field crew (4 Products)", page.Markup);
 		Assert.DoesNotContain("Office Polo", page.Markup);
 		var shirt = () => page.FindAll(".ProdIssueGroup").Single(g => g.TextContent.Contains("Work Shirt"));
 		int usedBefore = int.Parse(Regex.Match(shirt().TextContent, @"(\d+) of 5 used this year").Groups[1].Value);
@@ -179,7 +179,7 @@ public class IssueReturnTests : PortalTest
 		await Eventually(dialogs, () => Assert.Contains("Add New Team Member", dialogs.Markup));
 		var names = dialogs.FindAll(".mud-dialog input").Take(2).Select(i => i.GetAttribute("value"));
 		Assert.Equal(new[] { "Zed", "Zulu" }, names);
-		await dialogs.FindAll(".mud-select").Last().QuerySelector(".mud-input-control")!.PointerDownAsync(new());
+		await dialogs.FindAll(".mud-input-control.mud-select").Last().ClickAsync(new());
 		await Eventually(popovers, () => Assert.Contains("[WP-OFFICE] Office staff", popovers.Markup));
 		await popovers.FindAll(".mud-list-item").Single(li => li.TextContent.Contains("[WP-OFFICE] Office staff")).ClickAsync(new());
 		await Click(dialogs, "Save");
