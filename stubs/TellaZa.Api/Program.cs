@@ -27,6 +27,7 @@ app.MapSessionEndpoints();
 app.MapAdminEndpoints();
 app.MapInventoryEndpoints();
 app.MapIssueReturnEndpoints();
+app.MapOlderIssueReturnEndpoints();
 app.MapStockTakeEndpoints();
 app.MapOrderEndpoints();
 app.MapReportEndpoints();
