@@ -15,24 +15,32 @@ public class IssueReturnLegacyTests : PortalTest
 	static IElement Item<T>(IRenderedComponent<T> cut, string selector, string text) where T : IComponent =>
 		cut.FindAll(selector).Single(e => e.TextContent.Contains(text));
 
-	/// <summary>Opens the variants of the product row with that super product code (found and clicked between the page's renders)</summary>
+	// The page may render again between finding an element and triggering its event: find and trigger on the renderer's thread
+
+	/// <summary>Opens the variants of the product row with that super product code</summary>
 	static Task Expand<T>(IRenderedComponent<T> cut, string code) where T : IComponent =>
 		cut.InvokeAsync(() => cut.FindAll("div.d-flex.border-bottom").Single(r => r.Children[0].TextContent.Trim() == "Super Product Code: " + code)
 			.QuerySelector("button")!.ClickAsync(new()));
 
-	static Task Click<T>(IRenderedComponent<T> cut, string text) where T : IComponent =>
-		cut.FindAll("button").Single(b => b.TextContent.Trim() == text).ClickAsync(new());
+	/// <summary>Clicks the first element of that class whose text holds all <paramref name="texts"/></summary>
+	static Task Pick<T>(IRenderedComponent<T> cut, string selector, params string[] texts) where T : IComponent =>
+		cut.InvokeAsync(() => cut.FindAll(selector).First(e => texts.All(e.TextContent.Contains)).ClickAsync(new()));
+
+	static Task Enter<T>(IRenderedComponent<T> cut, string selector, string value) where T : IComponent =>
+		cut.InvokeAsync(() => cut.Find(selector).ChangeAsync(new ChangeEventArgs { Value = value }));
+
+	static Task Click<T>(IRenderedComponent<T> cut, string text) where T : IComponent => Pick(cut, "button", text);
 
 	async Task PickTeamMember<T>(IRenderedComponent<T> cut, string search, string name) where T : IComponent
 	{
-		await cut.Find("#teamMemberSearch").InputAsync(new ChangeEventArgs { Value = search });
+		await cut.InvokeAsync(() => cut.Find("#teamMemberSearch").InputAsync(new ChangeEventArgs { Value = search }));
 		await Eventually(cut, () => Assert.Contains(name, cut.Find(".autocomplete-items").TextContent));
-		await Item(cut, ".autocomplete-items div", name).ClickAsync(new());
+		await Pick(cut, ".autocomplete-items div", name);
 	}
 
 	List<string> Alerts => JSInterop.Invocations["alert"].Select(i => (string)i.Arguments[0]!).ToList();
 
-	int Qty(int productId, int storeroomId = 1) => Store.FindStock(storeroomId, productId)!.CurrentQty;
+	int Qty(int productId) => Store.FindStock(1, productId)!.CurrentQty;
 
 	List<Transaction> NewTransactions() => Store.Transactions.Where(t => t.Id > 10).ToList();
 
@@ -48,9 +56,9 @@ public class IssueReturnLegacyTests : PortalTest
 
 		await Expand(page, "SHIRT-WK");
 		Assert.Contains("Colour: Navy; Size: S", Item(page, ".ProductSelector", "SHIRT-WK-NAV-S").TextContent);
-		await Item(page, ".ProductSelector", "SHIRT-WK-NAV-S").ClickAsync(new());
-		await page.Find("#quantity").ChangeAsync(new ChangeEventArgs { Value = "2" });
-		await page.Find("#comment").ChangeAsync(new ChangeEventArgs { Value = "Visitor" });
+		await Pick(page, ".ProductSelector", "SHIRT-WK-NAV-S");
+		await Enter(page, "#quantity", "2");
+		await Enter(page, "#comment", "Visitor");
 		await Click(page, "Issue Stock");
 
 		Assert.Equal("Issued 2.", Alerts.Last());
@@ -68,8 +76,8 @@ public class IssueReturnLegacyTests : PortalTest
 		var page = Render<IssueStock>();
 		page.WaitForAssertion(() => Assert.Contains("Baseball Cap", page.Markup));
 		await Expand(page, "CAP-01");
-		await Item(page, ".ProductSelector", "CAP-01").ClickAsync(new());
-		await page.Find("#quantity").ChangeAsync(new ChangeEventArgs { Value = "8" });
+		await Pick(page, ".ProductSelector", "CAP-01");
+		await Enter(page, "#quantity", "8");
 		await Click(page, "Issue Stock");
 
 		Assert.Equal("Not enough stock: 7 of CAP-01 in stock, 8 asked for.", Alerts.Last());
@@ -95,10 +103,10 @@ public class IssueReturnLegacyTests : PortalTest
 	{
 		await SignInAs("manager");
 		var page = Render<IssueStockWorkpack>();
-		await page.Find("#teamMemberSearch").InputAsync(new ChangeEventArgs { Value = "ali" });
+		await page.InvokeAsync(() => page.Find("#teamMemberSearch").InputAsync(new ChangeEventArgs { Value = "ali" }));
 		await Eventually(page, () => Assert.Contains("Alice Anders has Workpack has Items in Storeroom ready for Issue",
 			Regex.Replace(page.Find(".autocomplete-items").TextContent, @"\s+", " ")));
-		await Item(page, ".autocomplete-items div", "Alice Anders").ClickAsync(new());
+		await Pick(page, ".autocomplete-items div", "Alice Anders");
 		page.WaitForAssertion(() => Assert.Contains("Hi-Vis Vest", page.Markup));
 
 		await Expand(page, "SHIRT-WK");
@@ -106,8 +114,8 @@ public class IssueReturnLegacyTests : PortalTest
 		var shirt = Item(page, ".ProductSelector", "SHIRT-WK-NAV-S").TextContent;
 		Assert.Contains("Used 2; Budget: 5", shirt);
 		Assert.Contains("Stock Level: 6", shirt);
-		await Item(page, ".ProductSelector", "SHIRT-WK-NAV-S").ClickAsync(new());
-		await page.Find("#quantity").ChangeAsync(new ChangeEventArgs { Value = "2" });
+		await Pick(page, ".ProductSelector", "SHIRT-WK-NAV-S");
+		await Enter(page, "#quantity", "2");
 		await Click(page, "Issue Stock");
 
 		Assert.Equal("Issued 2.", Alerts.Last());
@@ -130,7 +138,7 @@ public class IssueReturnLegacyTests : PortalTest
 		page.WaitForAssertion(() => Assert.Contains("Baseball Cap", page.Markup));
 		await Expand(page, "CAP-01");
 		Assert.Contains("Used 2; Budget: 2", Item(page, ".ProductSelector", "CAP-01").TextContent);
-		await Item(page, ".ProductSelector", "CAP-01").ClickAsync(new());
+		await Pick(page, ".ProductSelector", "CAP-01");
 		await Click(page, "Issue Stock");
 
 		Assert.Contains("budget is used up", (string)Assert.Single(confirm.Invocations).Arguments[0]!);
@@ -151,7 +159,7 @@ public class IssueReturnLegacyTests : PortalTest
 		Assert.Contains("Status: Issued", line);
 		Assert.DoesNotContain("CAP-01", page.Markup);   // issued to a team member
 
-		await Item(page, ".ProductSelector", "HVV-01").ClickAsync(new());
+		await Pick(page, ".ProductSelector", "HVV-01");
 		Assert.Equal("1", page.Find("#quantity").GetAttribute("value"));
 		await Click(page, "Return Stock");
 
@@ -161,7 +169,7 @@ public class IssueReturnLegacyTests : PortalTest
 		Assert.Equal((TransactionType.Return, 5, 1), ((TransactionType)back.TransactionTypeId, back.RelatedTransactionId, back.Qty));
 		var returned = page.FindAll(".ProductSelector").Single(e => e.TextContent.Contains("HVV-01") && e.TextContent.Contains("IssuedThenReturned"));
 		Assert.Contains("disabled", returned.ClassName);
-		await returned.ClickAsync(new());
+		await Pick(page, ".ProductSelector", "HVV-01", "IssuedThenReturned");
 		Assert.Empty(page.FindAll(".ProductSelector.selected"));
 	}
 
@@ -171,8 +179,8 @@ public class IssueReturnLegacyTests : PortalTest
 		await SignInAs("manager");
 		var page = Render<ReturnStock>();
 		page.WaitForAssertion(() => Assert.Contains("SHIRT-WK-NAV-S", page.Markup));
-		await page.FindAll(".ProductSelector").First(e => e.TextContent.Contains("SHIRT-WK-NAV-S") && e.TextContent.Contains("Status: Issued")).ClickAsync(new());
-		await page.Find("#quantity").ChangeAsync(new ChangeEventArgs { Value = "3" });
+		await Pick(page, ".ProductSelector", "SHIRT-WK-NAV-S", "Status: Issued");
+		await Enter(page, "#quantity", "3");
 		await Click(page, "Return Stock");
 
 		Assert.Equal("Only 2 of the 2 issued can still be returned.", Alerts.Last());
@@ -200,7 +208,7 @@ public class IssueReturnLegacyTests : PortalTest
 		Assert.Contains("Assignee: Alice Anders", issue.TextContent);
 		Assert.Contains("Navy; M", issue.TextContent);
 
-		await issue.ClickAsync(new());
+		await Pick(page, ".ProductSelector", "SHIRT-WK-NAV-M", "Status: Issued");
 		await Click(page, "Return Stock");
 
 		Assert.Equal("Returned 2.", Alerts.Last());
