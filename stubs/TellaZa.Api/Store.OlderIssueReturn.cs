@@ -66,7 +66,7 @@ public partial class Store
         ProductLevel = children.Count > 0 ? "SuperProduct" : "ChildProduct",
         ProductId = product.Id,
         SuperProductId = product.SuperProduct?.Id,
-        ProductCode = product.ProductCode,
+        ProductCode = product.ProductCode!,
         ProductDescription = product.Description!,
         WorkpackId = workpack?.Id,
         WorkpackCode = workpack?.Code!,
