@@ -175,22 +175,9 @@ public partial class Store
     /// </summary>
     public static Product CatalogueProductView(Product p, Product? superProduct = null)
     {
-        var view = new Product
-        {
-            Id = p.Id,
-            ProductCode = p.ProductCode,
-            Description = p.Description,
-            AttachmentId = p.AttachmentId,
-            Color = p.Color,
-            Size = p.Size,
-            Embroiderable = p.Embroiderable,
-            Price = p.Price,
-            PriceCalcType = p.PriceCalcType,
-            InStock = p.InStock,
-            IsSuperProduct = p.IsSuperProduct,
-            SuperProduct = superProduct,
-            Categories = p.Categories.ToList(),
-        };
+        Product view = CopyProduct(p);
+        view.SuperProduct = superProduct;
+        view.Categories = p.Categories.ToList();
         view.ChildProducts = p.ChildProducts.Select(c => CatalogueProductView(c, view)).ToList();
         return view;
     }

@@ -22,31 +22,16 @@ public partial class Store
     /// </summary>
     public List<Stock> StockTakeStocks(int storeroomId)
     {
-        static Product Copy(Product p) => new()
-        {
-            Id = p.Id,
-            ProductCode = p.ProductCode,
-            Description = p.Description,
-            AttachmentId = p.AttachmentId,
-            Color = p.Color,
-            Size = p.Size,
-            Embroiderable = p.Embroiderable,
-            Price = p.Price,
-            PriceCalcType = p.PriceCalcType,
-            InStock = p.InStock,
-            IsSuperProduct = p.IsSuperProduct,
-        };
-
         Dictionary<int, Product> superProducts = [];
         List<Stock> stocks = [];
         foreach (Stock s in StoreroomStocks(storeroomId).OrderBy(s => s.ProductId))
         {
-            Product product = Copy(s.Product);
+            Product product = CopyProduct(s.Product);
             if (s.Product.SuperProduct is Product super)
             {
                 if (!superProducts.TryGetValue(super.Id, out Product? superCopy))
                 {
-                    superCopy = superProducts[super.Id] = Copy(super);
+                    superCopy = superProducts[super.Id] = CopyProduct(super);
                 }
                 product.SuperProduct = superCopy;
                 superCopy.ChildProducts.Add(product);
