@@ -18,18 +18,7 @@ public partial class Store
         foreach (Stock stock in StoreroomStocks(storeroomId).OrderBy(s => s.ProductId))
         {
             Product leaf = CopyProduct(stock.Product);
-            leaf.Stock = new Stock
-            {
-                StoreroomId = stock.StoreroomId,
-                ProductId = stock.ProductId,
-                AlertQty = stock.AlertQty,
-                TargetQty = stock.TargetQty,
-                CurrentQty = stock.CurrentQty,
-                ConsignedQty = stock.ConsignedQty,
-                Locked = stock.Locked,
-                CreateDt = stock.CreateDt,
-                ModifyDt = stock.ModifyDt,
-            };
+            leaf.Stock = CopyStock(stock);
             if (stock.Product.SuperProduct is not Product super)
             {
                 tops[leaf.Id] = leaf;
@@ -59,6 +48,19 @@ public partial class Store
         PriceCalcType = p.PriceCalcType,
         InStock = p.InStock,
         IsSuperProduct = p.IsSuperProduct,
+    };
+
+    private static Stock CopyStock(Stock stock) => new()
+    {
+        StoreroomId = stock.StoreroomId,
+        ProductId = stock.ProductId,
+        AlertQty = stock.AlertQty,
+        TargetQty = stock.TargetQty,
+        CurrentQty = stock.CurrentQty,
+        ConsignedQty = stock.ConsignedQty,
+        Locked = stock.Locked,
+        CreateDt = stock.CreateDt,
+        ModifyDt = stock.ModifyDt,
     };
 
     /// <summary>

@@ -142,31 +142,9 @@ public partial class Store
     /// <summary>The product's own fields with its price and the storeroom's stock row.</summary>
     public Product OrderProductView(Product p, int storeroomId)
     {
-        Stock? stock = FindStock(storeroomId, p.Id);
-        return new Product
-        {
-            Id = p.Id,
-            ProductCode = p.ProductCode,
-            Description = p.Description,
-            AttachmentId = p.AttachmentId,
-            Color = p.Color,
-            Size = p.Size,
-            Embroiderable = p.Embroiderable,
-            Price = p.Price,
-            InStock = p.InStock,
-            Stock = stock is null ? null : new Stock
-            {
-                StoreroomId = stock.StoreroomId,
-                ProductId = stock.ProductId,
-                AlertQty = stock.AlertQty,
-                TargetQty = stock.TargetQty,
-                CurrentQty = stock.CurrentQty,
-                ConsignedQty = stock.ConsignedQty,
-                Locked = stock.Locked,
-                CreateDt = stock.CreateDt,
-                ModifyDt = stock.ModifyDt,
-            },
-        };
+        Product view = CopyProduct(p);
+        view.Stock = FindStock(storeroomId, p.Id) is Stock stock ? CopyStock(stock) : null;
+        return view;
     }
 
     /// <summary>

@@ -193,8 +193,8 @@ public class OrderTests : PortalTest
 	{
 		await SignInAs("manager");
 		var page = Render<ViewAllOrders>();
-		page.WaitForAssertion(() => Assert.Equal(7, page.FindAll(".OrdersList .border-bottom").Count));
-		page.WaitForAssertion(() => Assert.Empty(page.FindAll(".FullscreenWrapper")));
+		WaitForBothLoads(page);
+		Assert.Equal(7, page.FindAll(".OrdersList .border-bottom").Count);
 		Assert.Equal(7, page.FindAll(".OrdersList a").Count(a => a.TextContent.Contains("View Order")));
 
 		await page.Find("#orderTypeSelect").ChangeAsync(new ChangeEventArgs { Value = "Custom" });
@@ -204,11 +204,15 @@ public class OrderTests : PortalTest
 		Assert.All(rows, r => Assert.Equal("Custom", r.Children[1].TextContent));
 	}
 
+	/// <summary>ViewAllOrders loads its orders from OnInitializedAsync and again from OnParametersSetAsync: 10 renders in all</summary>
+	static void WaitForBothLoads(IRenderedComponent<ViewAllOrders> page) => page.WaitForState(() => page.RenderCount >= 10);
+
 	[Fact]
 	public async Task ViewAllOrdersSaysWhenATypeHasNone()
 	{
 		await SignInAs("manager", storeroomId: 2);
 		var page = Render<ViewAllOrders>();
+		WaitForBothLoads(page);
 
 		await page.Find("#orderTypeSelect").ChangeAsync(new ChangeEventArgs { Value = "Queue" });
 
@@ -260,7 +264,7 @@ public class OrderTests : PortalTest
 			placed.Order.OrderLines.Select(l => $"{l.Product.ProductCode} {l.Qty} {l.LineComment1}"));
 
 		var list = Render<ViewAllOrders>();
-		list.WaitForAssertion(() => Assert.Empty(list.FindAll(".FullscreenWrapper")));
+		WaitForBothLoads(list);
 		await list.Find("#orderTypeSelect").ChangeAsync(new ChangeEventArgs { Value = "Custom" });
 		Assert.Equal("10", list.Find(".OrdersList .border-bottom").Children[0].TextContent);
 	}

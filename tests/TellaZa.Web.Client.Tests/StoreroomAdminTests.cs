@@ -13,6 +13,7 @@ public class StoreroomAdminTests : PortalTest
 	{
 		await SignInAs("admin");
 		var page = Render<AddAStoreroom>();
+		page.WaitForState(() => page.RenderCount > 1); // the storerooms loaded
 
 		await page.Find("#customerSearch").InputAsync(new ChangeEventArgs { Value = "blue" });
 		await Eventually(page, () => Assert.Equal("Bluewater Logistics", page.Find(".autocomplete-items div").TextContent));
@@ -38,6 +39,7 @@ public class StoreroomAdminTests : PortalTest
 	{
 		await SignInAs("admin");
 		var page = Render<AddAStoreroom>();
+		page.WaitForState(() => page.RenderCount > 1); // the storerooms loaded
 		int storerooms = Store.Storerooms.Count;
 
 		await page.Find(".SaveButton").ClickAsync(new());
