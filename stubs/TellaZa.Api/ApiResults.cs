@@ -60,4 +60,21 @@ public static class ApiResults
         }
         return storeroom is null ? NotFound("No storeroom is selected.") : null;
     }
+
+    /// <summary>Null when the signed-in login may use the storeroom, else the refusal to return.</summary>
+    public static IResult? RequireStoreroom(Store store, int storeroomId, out Storeroom storeroom)
+    {
+        storeroom = store.FindStoreroom(storeroomId)!;
+        if (RequireSignedIn(store) is IResult denied)
+        {
+            return denied;
+        }
+        if (storeroom is null)
+        {
+            return NotFound($"There is no storeroom {storeroomId}.");
+        }
+        return store.MayUseStoreroom(store.SignedInLoginId!.Value, storeroomId)
+            ? null
+            : Forbidden($"The signed-in login may not use storeroom {storeroomId}.");
+    }
 }

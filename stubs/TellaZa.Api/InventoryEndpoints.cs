@@ -23,7 +23,7 @@ public static class InventoryEndpoints
     {
         lock (store.Sync)
         {
-            if (RequireStoreroom(store, srId, out Storeroom storeroom) is IResult denied)
+            if (ApiResults.RequireStoreroom(store, srId, out Storeroom storeroom) is IResult denied)
             {
                 return denied;
             }
@@ -148,7 +148,7 @@ public static class InventoryEndpoints
     {
         lock (store.Sync)
         {
-            if (RequireStoreroom(store, storeroomWithSettings.Id, out Storeroom storeroom) is IResult denied)
+            if (ApiResults.RequireStoreroom(store, storeroomWithSettings.Id, out Storeroom storeroom) is IResult denied)
             {
                 return denied;
             }
@@ -178,22 +178,5 @@ public static class InventoryEndpoints
             }
             return Results.Ok();
         }
-    }
-
-    /// <summary>That storeroom, when the signed-in login may use it; else the refusal to return.</summary>
-    private static IResult? RequireStoreroom(Store store, int storeroomId, out Storeroom storeroom)
-    {
-        storeroom = store.FindStoreroom(storeroomId)!;
-        if (ApiResults.RequireSignedIn(store) is IResult denied)
-        {
-            return denied;
-        }
-        if (storeroom is null)
-        {
-            return ApiResults.NotFound($"There is no storeroom {storeroomId}.");
-        }
-        return store.MayUseStoreroom(store.SignedInLoginId!.Value, storeroomId)
-            ? null
-            : ApiResults.Forbidden($"The signed-in login may not use storeroom {storeroomId}.");
     }
 }

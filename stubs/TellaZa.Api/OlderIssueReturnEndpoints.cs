@@ -21,23 +21,12 @@ public static class OlderIssueReturnEndpoints
         return app;
     }
 
-    /// <summary>The storeroom srId, or the refusal to return when nobody is signed in or the login may not use it.</summary>
-    private static IResult? RequireStoreroom(Store store, int srId, out Storeroom storeroom)
-    {
-        storeroom = store.FindStoreroom(srId)!;
-        if (ApiResults.RequireSignedIn(store) is IResult denied)
-        {
-            return denied;
-        }
-        return store.MayUseStoreroom(store.SignedInLoginId!.Value, srId) ? null : ApiResults.Forbidden($"You may not use storeroom {srId}.");
-    }
-
     /// <summary>Whether the storeroom has products and whether any of them is in stock, as text.</summary>
     private static IResult GetStockStatus(Store store, int srId)
     {
         lock (store.Sync)
         {
-            if (RequireStoreroom(store, srId, out Storeroom storeroom) is IResult denied)
+            if (ApiResults.RequireStoreroom(store, srId, out Storeroom storeroom) is IResult denied)
             {
                 return denied;
             }
@@ -50,7 +39,7 @@ public static class OlderIssueReturnEndpoints
     {
         lock (store.Sync)
         {
-            if (RequireStoreroom(store, srId, out Storeroom storeroom) is IResult denied)
+            if (ApiResults.RequireStoreroom(store, srId, out Storeroom storeroom) is IResult denied)
             {
                 return denied;
             }
@@ -63,7 +52,7 @@ public static class OlderIssueReturnEndpoints
     {
         lock (store.Sync)
         {
-            if (RequireStoreroom(store, srId, out Storeroom storeroom) is IResult denied)
+            if (ApiResults.RequireStoreroom(store, srId, out Storeroom storeroom) is IResult denied)
             {
                 return denied;
             }
@@ -76,7 +65,7 @@ public static class OlderIssueReturnEndpoints
     {
         lock (store.Sync)
         {
-            if (RequireStoreroom(store, srId, out Storeroom storeroom) is IResult denied)
+            if (ApiResults.RequireStoreroom(store, srId, out Storeroom storeroom) is IResult denied)
             {
                 return denied;
             }
@@ -94,7 +83,7 @@ public static class OlderIssueReturnEndpoints
     {
         lock (store.Sync)
         {
-            if (RequireStoreroom(store, srId, out Storeroom storeroom) is IResult denied)
+            if (ApiResults.RequireStoreroom(store, srId, out Storeroom storeroom) is IResult denied)
             {
                 return denied;
             }
@@ -107,7 +96,7 @@ public static class OlderIssueReturnEndpoints
     {
         lock (store.Sync)
         {
-            if (RequireStoreroom(store, srId, out Storeroom storeroom) is IResult denied)
+            if (ApiResults.RequireStoreroom(store, srId, out Storeroom storeroom) is IResult denied)
             {
                 return denied;
             }
@@ -120,7 +109,7 @@ public static class OlderIssueReturnEndpoints
     {
         lock (store.Sync)
         {
-            if (RequireStoreroom(store, info.StoreroomId, out _) is IResult denied)
+            if (ApiResults.RequireStoreroom(store, info.StoreroomId, out _) is IResult denied)
             {
                 return denied;
             }

@@ -35,23 +35,6 @@ public static class OrderEndpoints
         public string? Pon { get; set; }
     }
 
-    /// <summary>Null when the signed-in login may use that storeroom, else the refusal to return.</summary>
-    private static IResult? RequireStoreroom(Store store, int storeroomId, out Storeroom storeroom)
-    {
-        storeroom = store.FindStoreroom(storeroomId)!;
-        if (ApiResults.RequireSignedIn(store) is IResult denied)
-        {
-            return denied;
-        }
-        if (storeroom is null)
-        {
-            return ApiResults.NotFound($"There is no storeroom {storeroomId}.");
-        }
-        return store.MayUseStoreroom(store.SignedInLoginId!.Value, storeroomId)
-            ? null
-            : ApiResults.Forbidden($"The signed-in login may not use storeroom {storeroomId}.");
-    }
-
     /// <summary>Sets the purchase order number of an open replenishment order: with one it is Pending, without Missingpon.</summary>
     private static IResult SetPon(ReplenishmentOrder ro, string? pon)
     {
@@ -139,7 +122,7 @@ public static class OrderEndpoints
             {
                 return ApiResults.NotFound($"There is no replenishment order {roId}.");
             }
-            if (RequireStoreroom(store, ro.StoreroomId, out Storeroom storeroom) is IResult denied)
+            if (ApiResults.RequireStoreroom(store, ro.StoreroomId, out Storeroom storeroom) is IResult denied)
             {
                 return denied;
             }
@@ -179,7 +162,7 @@ public static class OrderEndpoints
     {
         lock (store.Sync)
         {
-            if (RequireStoreroom(store, srId, out Storeroom storeroom) is IResult denied)
+            if (ApiResults.RequireStoreroom(store, srId, out Storeroom storeroom) is IResult denied)
             {
                 return denied;
             }
@@ -200,7 +183,7 @@ public static class OrderEndpoints
             {
                 return ApiResults.NotFound($"There is no replenishment order {request.RoId}.");
             }
-            return RequireStoreroom(store, ro.StoreroomId, out _) ?? SetPon(ro, request.Pon);
+            return ApiResults.RequireStoreroom(store, ro.StoreroomId, out _) ?? SetPon(ro, request.Pon);
         }
     }
 
@@ -209,7 +192,7 @@ public static class OrderEndpoints
     {
         lock (store.Sync)
         {
-            if (RequireStoreroom(store, srId, out Storeroom storeroom) is IResult denied)
+            if (ApiResults.RequireStoreroom(store, srId, out Storeroom storeroom) is IResult denied)
             {
                 return denied;
             }
@@ -256,7 +239,7 @@ public static class OrderEndpoints
     {
         lock (store.Sync)
         {
-            if (RequireStoreroom(store, srId, out Storeroom storeroom) is IResult denied)
+            if (ApiResults.RequireStoreroom(store, srId, out Storeroom storeroom) is IResult denied)
             {
                 return denied;
             }
@@ -302,7 +285,7 @@ public static class OrderEndpoints
         lock (store.Sync)
         {
             IResult? denied = request.StoreroomId is int srId
-                ? RequireStoreroom(store, srId, out Storeroom storeroom)
+                ? ApiResults.RequireStoreroom(store, srId, out Storeroom storeroom)
                 : ApiResults.RequireCurrentStoreroom(store, out storeroom);
             if (denied is not null)
             {
@@ -382,7 +365,7 @@ public static class OrderEndpoints
             {
                 return ApiResults.NotFound($"There is no order {orderId}.");
             }
-            if (RequireStoreroom(store, ro.StoreroomId, out Storeroom storeroom) is IResult denied)
+            if (ApiResults.RequireStoreroom(store, ro.StoreroomId, out Storeroom storeroom) is IResult denied)
             {
                 return denied;
             }

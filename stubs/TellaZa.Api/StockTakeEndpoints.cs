@@ -14,25 +14,12 @@ public static class StockTakeEndpoints
         return app;
     }
 
-    /// <summary>Null when the signed-in login may use the storeroom, else the refusal to return.</summary>
-    private static IResult? RequireStoreroom(Store store, int srId, out Storeroom storeroom)
-    {
-        storeroom = store.FindStoreroom(srId)!;
-        if (ApiResults.RequireSignedIn(store) is IResult denied)
-        {
-            return denied;
-        }
-        return store.MayUseStoreroom(store.SignedInLoginId!.Value, srId)
-            ? null
-            : ApiResults.Forbidden($"The signed-in login may not use storeroom {srId}.");
-    }
-
     /// <summary>The storeroom's latest stock take, or JSON null when it has had none.</summary>
     private static IResult GetLastStockTake(Store store, int srId)
     {
         lock (store.Sync)
         {
-            if (RequireStoreroom(store, srId, out _) is IResult denied)
+            if (ApiResults.RequireStoreroom(store, srId, out _) is IResult denied)
             {
                 return denied;
             }
@@ -48,7 +35,7 @@ public static class StockTakeEndpoints
     {
         lock (store.Sync)
         {
-            if (RequireStoreroom(store, srId, out Storeroom storeroom) is IResult denied)
+            if (ApiResults.RequireStoreroom(store, srId, out Storeroom storeroom) is IResult denied)
             {
                 return denied;
             }
@@ -61,7 +48,7 @@ public static class StockTakeEndpoints
     {
         lock (store.Sync)
         {
-            if (RequireStoreroom(store, srId, out _) is IResult denied)
+            if (ApiResults.RequireStoreroom(store, srId, out _) is IResult denied)
             {
                 return denied;
             }
@@ -77,7 +64,7 @@ public static class StockTakeEndpoints
     {
         lock (store.Sync)
         {
-            if (RequireStoreroom(store, stockTake.StoreroomId, out _) is IResult denied)
+            if (ApiResults.RequireStoreroom(store, stockTake.StoreroomId, out _) is IResult denied)
             {
                 return denied;
             }

@@ -102,6 +102,7 @@ public class OrderTests : PortalTest
 		await SignInAs("manager");
 		var nav = Services.GetRequiredService<NavigationManager>();
 		var page = Render<ViewRO>();
+		await Settled(page); // it loads the order from OnInitializedAsync and again from OnParametersSetAsync
 
 		page.WaitForAssertion(() => Assert.Contains("Total: $1264.50", page.Markup));
 		page.WaitForAssertion(() => Assert.Empty(page.FindAll(".FullscreenWrapper")));
@@ -128,6 +129,7 @@ public class OrderTests : PortalTest
 	{
 		await SignInAs("manager");
 		var page = Render<ViewRO>();
+		await Settled(page); // it loads the order from OnInitializedAsync and again from OnParametersSetAsync
 		page.WaitForAssertion(() => Assert.Contains("Missingpon", page.Markup));
 		page.WaitForAssertion(() => Assert.Empty(page.FindAll(".FullscreenWrapper")));
 
@@ -193,7 +195,7 @@ public class OrderTests : PortalTest
 	{
 		await SignInAs("manager");
 		var page = Render<ViewAllOrders>();
-		WaitForBothLoads(page);
+		await Settled(page); // it loads its orders from OnInitializedAsync and again from OnParametersSetAsync
 		Assert.Equal(7, page.FindAll(".OrdersList .border-bottom").Count);
 		Assert.Equal(7, page.FindAll(".OrdersList a").Count(a => a.TextContent.Contains("View Order")));
 
@@ -204,15 +206,12 @@ public class OrderTests : PortalTest
 		Assert.All(rows, r => Assert.Equal("Custom", r.Children[1].TextContent));
 	}
 
-	/// <summary>ViewAllOrders loads its orders from OnInitializedAsync and again from OnParametersSetAsync: 10 renders in all</summary>
-	static void WaitForBothLoads(IRenderedComponent<ViewAllOrders> page) => page.WaitForState(() => page.RenderCount >= 10);
-
 	[Fact]
 	public async Task ViewAllOrdersSaysWhenATypeHasNone()
 	{
 		await SignInAs("manager", storeroomId: 2);
 		var page = Render<ViewAllOrders>();
-		WaitForBothLoads(page);
+		await Settled(page); // it loads its orders from OnInitializedAsync and again from OnParametersSetAsync
 
 		await page.Find("#orderTypeSelect").ChangeAsync(new ChangeEventArgs { Value = "Queue" });
 
@@ -264,7 +263,7 @@ public class OrderTests : PortalTest
 			placed.Order.OrderLines.Select(l => $"{l.Product.ProductCode} {l.Qty} {l.LineComment1}"));
 
 		var list = Render<ViewAllOrders>();
-		WaitForBothLoads(list);
+		await Settled(list);
 		await list.Find("#orderTypeSelect").ChangeAsync(new ChangeEventArgs { Value = "Custom" });
 		Assert.Equal("10", list.Find(".OrdersList .border-bottom").Children[0].TextContent);
 	}

@@ -63,6 +63,18 @@ public abstract class PortalTest : BunitContext, IAsyncLifetime
 		}
 	}
 
+	/// <summary>Waits until the component stops re-rendering: for pages that load their data more than once</summary>
+	protected static async Task Settled<T>(IRenderedComponent<T> cut) where T : IComponent
+	{
+		int renders;
+		do
+		{
+			renders = cut.RenderCount;
+			await Task.Delay(300);
+		}
+		while (cut.RenderCount != renders);
+	}
+
 	public Task InitializeAsync() => Task.CompletedTask;
 
 	async Task IAsyncLifetime.DisposeAsync()
