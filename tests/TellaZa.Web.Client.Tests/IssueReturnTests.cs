@@ -66,6 +66,10 @@ public class IssueReturnTests : PortalTest
 		Assert.Equal(4, Qty(101));
 		Assert.All(NewTransactions(), t => Assert.Equal(("Pat Visitor", 1, 2, (int)TransactionType.Issue), (t.IssueTo, t.StoreroomManagerId, t.LoginId, t.TransactionTypeId)));
 		Assert.Equal(new[] { (130, 3), (101, 2) }, NewTransactions().Select(t => (t.ProductId, t.Qty)));
+		await Click(dialogs, "Close");
+
+		page.WaitForAssertion(() => Assert.Contains("17 in stock", Line(page, ".ProdIssue", "HVV-01").TextContent));
+		Assert.Equal("0", Line(page, ".ProdIssue", "HVV-01").QuerySelector("input")!.GetAttribute("value"));
 	}
 
 	[Fact]

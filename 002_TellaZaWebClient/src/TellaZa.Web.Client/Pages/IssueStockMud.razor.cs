@@ -124,7 +124,7 @@ namespace TellaZa.Web.Client.Pages
 			this.loadingProducts = false;
 			StateHasChanged();
 		}
-		private Task OpenConfirmationDialog()
+		private async Task OpenConfirmationDialog()
 		{
 			var options = new DialogOptions()
 			{
@@ -135,7 +135,13 @@ namespace TellaZa.Web.Client.Pages
 				{ "IssueTo", this.issueTo },
 				{ "ProductQtys", this.productQtys.ToDictionary(q => this.allProducts.First(p => p.Id == q.Key), q => q.Value) }
 			};
-			return this.DialogService.ShowAsync<IssueStockConfirmDialog>("Issue Stock Confirmation", parameters, options);
+			var dialog = await this.DialogService.ShowAsync<IssueStockConfirmDialog>("Issue Stock Confirmation", parameters, options);
+			var result = await dialog.GetReturnValueAsync<List<int>>();
+			foreach (var id in result ?? new())
+				this.productQtys.Remove(id);
+			StateHasChanged();
+
+			await this.LoadProducts();
 		}
 
 		[Inject]
