@@ -52,6 +52,7 @@ public class StartTests : PortalTest
 		Assert.Equal(2, Store.LastStoreroomIds[2]);
 		menu.WaitForAssertion(() => Assert.DoesNotContain("(Workpack)", menu.Markup));
 		Assert.Contains("issuestockmud", menu.Markup);
+		Assert.Equal("2", menu.Find("#storeroomDropdown option[selected]").GetAttribute("value"));
 	}
 
 	[Fact]

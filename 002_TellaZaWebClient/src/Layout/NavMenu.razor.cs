@@ -123,18 +123,19 @@ public class NavMenu : BaseComponent
 			{
 				builder.OpenElement(15, "option");
 				builder.AddAttribute(16, "value", (object)storeroom.Id);
-				builder.AddContent(17, storeroom.Name);
+				builder.AddAttribute(17, "selected", storeroom.Id == Session.CurrentStoreroomId);
+				builder.AddContent(18, storeroom.Name);
 				builder.CloseElement();
 			}
 			builder.CloseElement();
 		}
 		else
 		{
-			builder.AddMarkupContent(18, "<div class=\"alert alert-danger p-1 m-0\"><small>No Storerooms Available</small></div>");
+			builder.AddMarkupContent(19, "<div class=\"alert alert-danger p-1 m-0\"><small>No Storerooms Available</small></div>");
 		}
 
 		builder.CloseElement();
-		builder.AddMarkupContent(19, "<div class=\"action-buttons\"><a class=\"btn btn-primary\" href=\"logout\">Logout <i class=\"bi bi-box-arrow-right\"></i></a></div>");
+		builder.AddMarkupContent(20, "<div class=\"action-buttons\"><a class=\"btn btn-primary\" href=\"logout\">Logout <i class=\"bi bi-box-arrow-right\"></i></a></div>");
 		builder.CloseElement();
 		builder.CloseRegion();
 	}
