@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Components;
 using TellaZa.Common.Bto.IssueStockReturnStock;
 using TellaZa.Common.Dto;
 using TellaZa.Common.Enums;
+using TellaZa.Web.Client.Layout;
 using TellaZa.Web.Client.Pages;
 
 namespace TellaZa.Web.Client.Tests;
@@ -85,6 +86,27 @@ public class IssueReturnLegacyTests : PortalTest
 		Assert.Empty(NewTransactions());
 	}
 
+	[Fact]
+	public async Task IssueStockFollowsAStoreroomSwitchAndIssuesThePickOnceAsTheManagerThere()
+	{
+		await SignInAs("manager");
+		var menu = Render<NavMenu>();
+		var page = Render<IssueStock>();
+		page.WaitForAssertion(() => Assert.Contains("Baseball Cap", page.Markup));
+		menu.WaitForAssertion(() => menu.Find("#storeroomDropdown"));
+
+		await menu.InvokeAsync(() => menu.Find("#storeroomDropdown").ChangeAsync(new ChangeEventArgs { Value = "2" }));
+
+		page.WaitForAssertion(() => Assert.DoesNotContain("Baseball Cap", page.Markup));   // North Site has no caps
+		await Expand(page, "HVV-01");
+		await Pick(page, ".ProductSelector", "HVV-01");
+		await Click(page, "Issue Stock");
+		await Click(page, "Issue Stock");   // the list came again: nothing is picked now
+
+		var issue = Assert.Single(NewTransactions());
+		Assert.Equal((2, 130, 2), (issue.StoreroomId, issue.ProductId, issue.StoreroomManagerId));
+	}
+
 	[Theory]
 	[InlineData(3, "This storeroom has no product allocated")]
 	[InlineData(2, "This storeroom has product in stock but all Qty is 0!")]
@@ -124,6 +146,26 @@ public class IssueReturnLegacyTests : PortalTest
 		Assert.Equal((101, 2, 1, 1), (issue.ProductId, issue.Qty, issue.WorkpackId, issue.WorkpackUserId));
 		await Expand(page, "SHIRT-WK");
 		Assert.Contains("Used 4; Budget: 5", Item(page, ".ProductSelector", "SHIRT-WK-NAV-S").TextContent);
+	}
+
+	[Fact]
+	public async Task IssueStockWorkpackIssuesNothingPickedForTheLastTeamMemberAndIssuesAsTheManagerThere()
+	{
+		await SignInAs("manager", 2);
+		var page = Render<IssueStockWorkpack>();
+		await PickTeamMember(page, "ali", "Alice Anders");
+		await Expand(page, "HVV-01");
+		await Pick(page, ".ProductSelector", "HVV-01");
+		await PickTeamMember(page, "chen", "Charlie Chen");
+
+		await Click(page, "Issue Stock");
+		Assert.Empty(NewTransactions());
+
+		await Expand(page, "HVV-01");
+		await Pick(page, ".ProductSelector", "HVV-01");
+		await Click(page, "Issue Stock");
+		var issue = Assert.Single(NewTransactions());
+		Assert.Equal((130, 3, 2), (issue.ProductId, issue.WorkpackUserId, issue.StoreroomManagerId));
 	}
 
 	[Fact]

@@ -20,7 +20,7 @@ namespace TellaZa.Web.Client.Pages
 
         private List<CandidateProductToBeIssued> productSearchResults = [];
         private IssueStockInfo issueStockInfo = new IssueStockInfo { Qty = 1 }; // Default quantity is 1
-        private int storeroomManagerId = 1;
+        private int? storeroomManagerId => this.Session.StoreroomManagerId;
 
         private CandidateProductToBeIssued? selectedProduct;
 
@@ -222,6 +222,11 @@ namespace TellaZa.Web.Client.Pages
         {
             this.StateHasChanged();
         }
+        protected override async void OnSessionChangedAsync()
+        {
+            await CheckStockStatus();
+            await ProductSearchInput();
+        }
 
         private async Task CheckStockStatus()
         {
@@ -257,6 +262,7 @@ namespace TellaZa.Web.Client.Pages
 
         private async Task ProductSearchInput()
         {
+            selectedProduct = null;
             if (!storeroomId.HasValue)
                 return;
 

@@ -277,13 +277,19 @@ namespace TellaZa.Web.Client.Pages
             StateHasChanged();
         }
 
+        protected override async void OnSessionChangedAsync()
+        {
+            await CheckStockStatus();
+            await RefreshTable();
+        }
+
         private bool firstRender  = true;
         private string teamMemberSearchString = "";
         private List<WpUserWithIssueStatus> teamMemberSearchResults = [];
         private List<CandidateProductToBeIssued> productSearchResults = [];
         private IssueStockInfo issueStockInfo = new IssueStockInfo { Qty = 1 };
         private bool doing = false;
-        private int storeroomManagerId = 1;
+        private int? storeroomManagerId => Session.StoreroomManagerId;
         private WpUserWithIssueStatus? selectedTeamMember;
         private CandidateProductToBeIssued? selectedProduct;
         private int selectedWpUserId ;
@@ -366,6 +372,7 @@ namespace TellaZa.Web.Client.Pages
 
         private async Task ProductSearchInput()
         {
+            selectedProduct = null;
             if (!storeroomId.HasValue) {return;}
             if (selectedTeamMember is not null) {
                 string apiHost = Configuration[oa];
