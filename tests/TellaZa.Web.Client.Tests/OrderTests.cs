@@ -4,6 +4,7 @@ using MudBlazor;
 using TellaZa.Common;
 using TellaZa.Common.Dto;
 using TellaZa.Web.Client.Components;
+using TellaZa.Web.Client.Layout;
 using TellaZa.Web.Client.Pages;
 
 namespace TellaZa.Web.Client.Tests;
@@ -122,6 +123,22 @@ public class OrderTests : PortalTest
 		VerifyAlert("Replenishment order placed successfully.");
 		Assert.Equal("http://localhost/", nav.Uri);
 		Assert.Equal(Constants.RoStatuses.SUBMITTED, Ro(1).Status);
+	}
+
+	[Theory]
+	[InlineData("Save Purchase Order Number")]
+	[InlineData("Place the Replenishment Order")]
+	public async Task ViewRoStaysUsableWhenTheServerCannotBeReached(string button)
+	{
+		await SignInAs("manager");
+		var page = Render<ViewRO>();
+		await Settled(page);
+		await page.Find("#poNumberInput").ChangeAsync(new ChangeEventArgs { Value = "PO-9001" });
+		StopServer();
+
+		await Button(page, button).ClickAsync(new());
+
+		Assert.Empty(page.FindAll(".FullscreenWrapper"));
 	}
 
 	[Fact]
@@ -269,6 +286,23 @@ public class OrderTests : PortalTest
 	}
 
 	[Fact]
+	public async Task ACustomOrderGoesToTheStoreroomSwitchedTo()
+	{
+		await SignInAs("manager");
+		var menu = Render<NavMenu>();
+		var page = Render<CustomOrder>();
+		menu.WaitForAssertion(() => menu.Find("#storeroomDropdown"));
+		await menu.Find("#storeroomDropdown").ChangeAsync(new ChangeEventArgs { Value = "2" });
+
+		await AddProducts(page, "HVV-01");
+		await page.Find(".OrderActions input").ChangeAsync(new ChangeEventArgs { Value = "PO-C2" });
+		await page.Find("button.PlaceOrder").ClickAsync(new());
+
+		VerifyAlert("Process Complete. Custom order 10 placed");
+		Assert.Equal(2, Ro(10).StoreroomId);
+	}
+
+	[Fact]
 	public async Task AQueuedCustomOrderShowsUnderQueuedOrders()
 	{
 		await SignInAs("manager");
@@ -323,6 +357,21 @@ public class OrderTests : PortalTest
 		Assert.Equal(5, StockOf(1, 121).CurrentQty);
 		Assert.Null(Store.FindStock(1, 123));
 		Assert.Equal(Constants.RoStatuses.FINALISED, Ro(9).Status);
+	}
+
+	[Fact]
+	public async Task AReceiptTheServerRefusesSaysWhy()
+	{
+		await SignInAs("manager");
+		Render<MudPopoverProvider>();
+		var page = Render<ReceiptDelivery>();
+		page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".Order").Count));
+		await page.FindAll(".Order").First(o => o.TextContent.Contains("PO-7781")).ClickAsync(new());
+		Ro(2).Status = Constants.RoStatuses.FINALISED;   // receipted meanwhile elsewhere
+
+		await Button(page, "Receipt Order").ClickAsync(new());
+
+		page.WaitForAssertion(() => Assert.Contains("only a dispatched order can be receipted", page.Find(".alert-danger").TextContent));
 	}
 
 	[Fact]

@@ -45,6 +45,9 @@ public abstract class PortalTest : BunitContext, IAsyncLifetime
 			await Session.SyncSessionData(storeroomId);
 	}
 
+	/// <summary>Stops the stand-in: the client's calls then fail as when the server cannot be reached</summary>
+	protected void StopServer() => server!.Dispose();
+
 	/// <summary>
 	/// Re-renders until the assertion holds: for changes a component makes off the renderer's thread,
 	/// which the browser's single thread would have rendered

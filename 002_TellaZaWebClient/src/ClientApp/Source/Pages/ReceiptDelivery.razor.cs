@@ -52,6 +52,8 @@ public partial class ReceiptDelivery : BaseComponent
 				else
 					receiptResultAlert?.Warning(content);
 			}
+			else
+				receiptResultAlert?.Error(await response.Content.ReadAsStringAsync());
 		}
 		catch (Exception e)
 		{

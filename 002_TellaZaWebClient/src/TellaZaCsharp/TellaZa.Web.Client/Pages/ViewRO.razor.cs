@@ -233,7 +233,17 @@ namespace TellaZa.Web.Client.Pages
 	        
 	        var baseUrl = Configuration[oa];
 	        var apiUrl = $"{baseUrl}/ReplenishmentOrder/EnterPon";
-	        var response = await Http.PostAsJsonAsync(apiUrl, request);
+	        HttpResponseMessage response;
+	        try
+	        {
+		        response = await Http.PostAsJsonAsync(apiUrl, request);
+	        }
+	        catch (Exception ex)
+	        {
+		        doing = false;
+		        Console.Error.WriteLine($"Failed to update PO Number: {ex.Message}");
+		        return;
+	        }
 	        
 		    doing = false;
 		    StateHasChanged();
@@ -280,7 +290,17 @@ namespace TellaZa.Web.Client.Pages
 		    
 		    var baseUrl = Configuration[oa];
 		    var apiUrl = $"{baseUrl}/ReplenishmentOrder/PlaceTheReplenishmentOrderNow?roId={roId}";
-		    var response = await Http.GetAsync(apiUrl);
+		    HttpResponseMessage response;
+		    try
+		    {
+			    response = await Http.GetAsync(apiUrl);
+		    }
+		    catch (Exception ex)
+		    {
+			    doing = false;
+			    await JSRuntime.InvokeVoidAsync("alert", "Process Failed. " + ex.Message);
+			    return;
+		    }
 		    
 		    doing = false;
 		    StateHasChanged();

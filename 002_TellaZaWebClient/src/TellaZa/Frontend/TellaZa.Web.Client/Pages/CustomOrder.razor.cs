@@ -27,6 +27,11 @@ namespace TellaZa.Web.Client.Pages
 				order.StoreroomId = Session.CurrentStoreroomId.Value;
 		}
 
+		protected override void OnSessionChanged()
+		{
+			order.StoreroomId = Session.CurrentStoreroomId;
+		}
+
 		async Task OrderNow()
 		{
 			if (!Session.CurrentStoreroomId.HasValue)
@@ -49,7 +54,7 @@ namespace TellaZa.Web.Client.Pages
 			{
 				string message = await response.Content.ReadAsStringAsync();
 				await JSRuntime.InvokeVoidAsync("alert", $"Process Complete. {message}");
-				order = new CustomOrderVm();
+				order = new CustomOrderVm { StoreroomId = Session.CurrentStoreroomId.Value };
 			}
 			else
 			{
