@@ -56,6 +56,21 @@ public class StoreroomAdminTests : PortalTest
 	}
 
 	[Fact]
+	public async Task AFailedCustomerSearchTakesTheLoaderAway()
+	{
+		await SignInAs("admin");
+		var page = Render<AddAStoreroom>();
+		await page.Find("#customerSearch").InputAsync(new ChangeEventArgs { Value = "blue" });
+		await Eventually(page, () => page.Find(".autocomplete-items div"));
+		Store.SignOut();
+
+		await page.Find("#customerSearch").InputAsync(new ChangeEventArgs { Value = "blu" });
+
+		await Eventually(page, () => Assert.Empty(page.FindAll(".autocomplete-items div")));
+		Assert.Empty(page.FindAll(".FullscreenWrapper"));
+	}
+
+	[Fact]
 	public async Task AllStoreroomsAreListedAndTheCustomerAndNameFiltersNarrowThem()
 	{
 		await SignInAs("admin");
@@ -120,11 +135,43 @@ public class StoreroomAdminTests : PortalTest
 		await page.Find(".Footer button").ClickAsync(new());
 
 		Assert.Equal("Storeroom manager added successfully.", Assert.Single(Alerts));
+		Assert.Empty(page.FindAll(".Footer button"));   // the form starts again from the customer
+		await page.Find("#customerSearch").InputAsync(new ChangeEventArgs { Value = "acme" });
+		await Eventually(page, () => page.Find(".autocomplete-items div"));
+		await page.Find(".autocomplete-items div").ClickAsync(new());
 		page.WaitForAssertion(() => Assert.Contains("Kim Wong", page.Markup));
 		Assert.Contains("Relief manager", page.Markup);
 		Store.SignIn("kwong");
 		await Session.SyncSessionData();
 		Assert.Equal("Main Depot Storeroom", Session.CurrentStoreroomName);
+	}
+
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public async Task ANextCustomerWithNoStoreroomsOrWhoseStoreroomsFailToLoadKeepsNoneOfTheLastOnes(bool loadFails)
+	{
+		await SignInAs("admin");
+		if (!loadFails)
+			Store.FindStoreroom(4)!.DeleteDt = DateTime.Now;   // Bluewater's only storeroom
+		var page = await RenderManagersOfAcme();
+		int managers = Store.StoreroomManagers.Count;
+		await page.Find("#customerSearch").InputAsync(new ChangeEventArgs { Value = "blue" });
+		await Eventually(page, () => Assert.Contains("Bluewater", page.Find(".autocomplete-items div").TextContent));
+		if (loadFails)
+			Store.SignOut();
+		await page.Find(".autocomplete-items div").ClickAsync(new());
+		Store.SignIn("admin");
+
+		Assert.Empty(page.FindAll("#storerooms option"));
+		Assert.Empty(page.FindAll(".Storeroom"));
+		await page.Find("#loginCodeSearch").InputAsync(new ChangeEventArgs { Value = "harb" });
+		page.WaitForAssertion(() => page.Find("#autocompleteResults div"));
+		await page.Find("#autocompleteResults div").ClickAsync(new());
+		await page.Find(".Footer button").ClickAsync(new());
+
+		Assert.Equal("Error: There is no storeroom 0.", Assert.Single(Alerts));
+		Assert.Equal(managers, Store.StoreroomManagers.Count);
 	}
 
 	[Fact]

@@ -332,6 +332,7 @@ public class AddAStoreroomManager : BaseComponent
             {
                 // Handle the case where no storerooms are found
                 selectedStoreroom = "No storerooms found";
+                srMgr.StoreroomId = 0;
                 srListJsonRtn = Array.Empty<StoreroomManager>();
             }
         }
@@ -342,6 +343,9 @@ public class AddAStoreroomManager : BaseComponent
 
             // Update the UI with an error message
             selectedStoreroom = $"Error: {ex.Message}";
+            storeroomOptions.Clear();
+            srMgr.StoreroomId = 0;
+            srListJsonRtn = Array.Empty<StoreroomManager>();
             StateHasChanged();
         }
         finally
@@ -476,6 +480,7 @@ public class AddAStoreroomManager : BaseComponent
             // Reset the form or refresh the page
             await LoadStoreroomManagers(srMgr.StoreroomId);
             srMgr = new StoreroomManager();
+            selectedCustomerId = null;
             customerSearchString = "";
             loginCodeSearchString = "";
             storeroomOptions.Clear();

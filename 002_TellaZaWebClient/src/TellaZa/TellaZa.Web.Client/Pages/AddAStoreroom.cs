@@ -389,6 +389,7 @@ namespace TellaZa.Web.Client.Pages
             }
             catch (Exception ex)
             {
+                doing = false;
                 Console.Error.WriteLine("Error fetching customers: " + ex.Message);
                 customerSearchResults.Clear();
             }
