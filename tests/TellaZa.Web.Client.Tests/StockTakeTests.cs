@@ -64,6 +64,28 @@ public class StockTakeTests : PortalTest
 		Assert.DoesNotContain("Recount Differed Products", page.Markup);
 	}
 
+	[Fact]
+	public async Task CancellingForgetsTheCountsAndTheCommentOfThatStockTake()
+	{
+		await SignInAs("manager", storeroomId: 2);
+		var page = Render<ManualStockTake>();
+		page.WaitForAssertion(() => Assert.Contains("Get Started", page.Markup));
+		await page.Find(".GettingStarted button").ClickAsync(new());
+		page.WaitForAssertion(() => Assert.Contains("HVV-01", page.Markup));
+		await ExpandGroups(page, ".EnterQuantities");
+		await Count(page, "HVV-01", 10);
+		await Button(page, "Continue").ClickAsync(new());
+		Assert.Contains("1 quantities as expected", page.Markup);
+		await page.Find("textarea").ChangeAsync(new ChangeEventArgs { Value = "Half done" });
+
+		await Button(page, "Cancel Stock Take").ClickAsync(new());
+		await page.Find(".GettingStarted button").ClickAsync(new());
+		await Button(page, "Continue").ClickAsync(new());
+
+		Assert.Contains("0 quantities as expected", page.Markup);
+		Assert.True(string.IsNullOrEmpty(page.Find("textarea").GetAttribute("value")));
+	}
+
 	[Theory]
 	[InlineData("admin", 1, "You must be assigned as a storeroom manager for this storeroom to perform a stock take.")]
 	[InlineData("workshop", null, "No stock items found in this storeroom.")]

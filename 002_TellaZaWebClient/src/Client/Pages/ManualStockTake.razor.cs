@@ -104,7 +104,7 @@ public class ManualStockTake : BaseComponent
             __builder.AddAttribute(27, "class", "Footer");
             __builder.OpenElement(28, "button");
             __builder.AddAttribute(29, "class", "btn btn-primary");
-            __builder.AddAttribute(30, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { SetPage(Pages.EnterQuantities); }));
+            __builder.AddAttribute(30, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { productQtyDict.Clear(); stockTakeComments = ""; SetPage(Pages.EnterQuantities); }));
             __builder.AddMarkupContent(31, "\r\n\t\t\t\t\tGet Started\r\n\t\t\t\t");
             __builder.CloseElement();
             __builder.CloseElement();
