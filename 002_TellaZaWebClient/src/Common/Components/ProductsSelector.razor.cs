@@ -19,6 +19,7 @@ public partial class ProductsSelector
 	[Parameter] public EventCallback<HashSet<Product>> OnConfirm { get; set; }
 	List<Category> categories = new ();
 	List<Workpack> workpacks = new ();
+	GroupModes groupMode;
 
 	int nTotal => Products.Count;
 	int nSelected => SelectedProducts.Count;
@@ -28,14 +29,15 @@ public partial class ProductsSelector
 		Products = Products.OrderBy(p => p.Description).ToList();
 		workpacks = MapWorkpacks(Products);
 		categories = Products.SelectMany(p => p.Categories).Distinct().OrderBy(c => c.Name).ToList();
+		groupMode = GroupMode;
 		if (GroupMode == GroupModes.Auto)
 		{
 			if (workpacks.Count > 1)
-				GroupMode = GroupModes.Workpacks;
+				groupMode = GroupModes.Workpacks;
 			else if (categories.Count > 1)
-				GroupMode = GroupModes.Categories;
+				groupMode = GroupModes.Categories;
 			else
-				GroupMode = GroupModes.None;
+				groupMode = GroupModes.None;
 		}
 	}
 	

@@ -1,3 +1,5 @@
+using System.Diagnostics.CodeAnalysis;
+
 namespace TellaZa.Web.Client.Infrastructure;
 
 public class QueryParameter
@@ -18,21 +20,25 @@ public class QueryParameter
 	}
 	public IEnumerable<string> Values { get; set; } = [];
 
+	[SetsRequiredMembers]
 	public QueryParameter(string name, IEnumerable<string> values)
 	{
 		Name = name;
 		Values = values;
 	}
+	[SetsRequiredMembers]
 	public QueryParameter(string name, string value)
 	{
 		Name = name;
 		Value = value;
 	}
+	[SetsRequiredMembers]
 	public QueryParameter(string name, IEnumerable<int> values)
 	{
 		Name = name;
 		Values = values.Select(v => v.ToString());
 	}
+	[SetsRequiredMembers]
 	public QueryParameter(string name, int value)
 	{
 		Name = name;

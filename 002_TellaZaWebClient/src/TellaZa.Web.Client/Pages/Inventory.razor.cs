@@ -224,6 +224,7 @@ namespace TellaZa.Web.Client.Pages
 				storeroom = await Http.GetFromJsonAsync<StoreroomWithProductsVm>(url) 
 					?? throw new Exception($"No storeroom returned for ID {storeroomId}");
 				originalStoreroom = storeroom.Clone();
+				error = null;
 			}
 			catch (Exception ex)
 			{
