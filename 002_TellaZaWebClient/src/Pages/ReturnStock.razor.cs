@@ -295,7 +295,7 @@ public class ReturnStock : BaseComponent
         {
             return;
         }
-        String serverUrl = Configuration[oa];
+        String serverUrl = Configuration[urlPrefixConfigKey];
 
         // Request to the anonymous user transaction URL
         String searchUrl = $"{serverUrl}/StoreroomWorkpack/IssueHistoryQuery_AnonymousUser?srId={storeroomId}";
@@ -360,7 +360,7 @@ public class ReturnStock : BaseComponent
         returnStockInfo.Date = DateTime.Now;
         returnStockInfo.RelatedTransactionId = selectedProduct.TransactionId;
 
-        String serverUrl = Configuration[oa];
+        String serverUrl = Configuration[urlPrefixConfigKey];
 
         doing = true;
         HttpResponseMessage httpResponse = await Http.PostAsJsonAsync($"{serverUrl}/StoreroomWorkpack/ReturnProductFromAnonymousUser", returnStockInfo);

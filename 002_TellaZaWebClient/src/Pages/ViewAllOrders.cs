@@ -67,7 +67,7 @@ namespace TellaZa.Web.Client.Pages
             doing = true;
             StateHasChanged();
 
-            string baseUrl = Configuration[oa] ?? "";
+            string baseUrl = Configuration[urlPrefixConfigKey] ?? "";
             string endpoint = $"{baseUrl}/ReplenishmentOrder/GetAllROsInOneSrByType?srId={storeroomIdGlobal}&orderType={selectedOrderType}";
 
             try

@@ -24,7 +24,7 @@ public class BaseComponent: ComponentBase, IDisposable
 	protected string host = null!;
 	protected string path = null!;
 	protected string queryString = null!;
-	protected string oa = null!;
+	protected string urlPrefixConfigKey = null!;
 
 	protected override void OnInitialized()
 	{
@@ -36,7 +36,7 @@ public class BaseComponent: ComponentBase, IDisposable
 		host = uri.Host;
 		path = uri.AbsolutePath;
 		queryString = uri.Query;
-		oa = "HttpApiUrlPrefix";
+		urlPrefixConfigKey = "HttpApiUrlPrefix";
 	}
 	protected async Task<T?> GetFromServer<T>(string routeUrl, CancellationToken? token = null)
 	{

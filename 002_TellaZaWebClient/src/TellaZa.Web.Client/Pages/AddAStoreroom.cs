@@ -29,7 +29,6 @@ namespace TellaZa.Web.Client.Pages
         private Storeroom[] srListJsonRtn = null;
         private int selectedCustomerAddressId;
         private int selectedCustomerId; 
-        private string urlPrefixConfigKey => oa; // Declare urlPrefix as a member field
         private System.Threading.Timer _debounceTimer;
 
         #endregion variables
@@ -244,7 +243,7 @@ namespace TellaZa.Web.Client.Pages
         }
         private async Task LoadStorerooms()
         {
-            var urlPrefix = Configuration[$"{urlPrefixConfigKey}"];
+            var urlPrefix = Configuration[urlPrefixConfigKey];
             var response = await Http.GetAsync($"{urlPrefix}/Storeroom/GetAllStorerooms");
             if (response.IsSuccessStatusCode)
             {
@@ -286,7 +285,7 @@ namespace TellaZa.Web.Client.Pages
             storeroom.AddressId = selectedCustomerAddressId;
 
             //Send data back
-            var urlPrefix = Configuration[$"{urlPrefixConfigKey}"];
+            var urlPrefix = Configuration[urlPrefixConfigKey];
             doing = true;
             var response = await Http.PostAsJsonAsync($"{urlPrefix}/Storeroom/AddAStoreroom", storeroom);
             doing = false;
@@ -322,7 +321,7 @@ namespace TellaZa.Web.Client.Pages
         //.........Helper method to load customer addresses
         private async Task LoadCustomerAddresses(int customerId)
         {
-            var urlPrefix = Configuration[$"{urlPrefixConfigKey}"];
+            var urlPrefix = Configuration[urlPrefixConfigKey];
 
             var apiUrl = $"{urlPrefix}/Customer/GetCustomerAddresses?customerId={customerId}";
 
@@ -399,7 +398,7 @@ namespace TellaZa.Web.Client.Pages
         }
         private async Task DeleteStoreroom(int storeroomId)
         {
-            var urlPrefix = Configuration[$"{urlPrefixConfigKey}"];
+            var urlPrefix = Configuration[urlPrefixConfigKey];
 
             // Create a content for the POST request
             var jsonContent = JsonContent.Create(new { StoreroomID = storeroomId });

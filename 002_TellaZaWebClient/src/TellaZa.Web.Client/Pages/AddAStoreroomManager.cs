@@ -467,7 +467,7 @@ public class AddAStoreroomManager : BaseComponent
     }
     private async Task HandleSubmit()
     {
-        var baseUrl = Configuration[oa];
+        var baseUrl = Configuration[urlPrefixConfigKey];
         doing = true;
         var httpResponse = await Http.PostAsJsonAsync($"{baseUrl}/StoreroomManager/AddAStoreroomManager", srMgr);
         doing = false;
@@ -497,7 +497,7 @@ public class AddAStoreroomManager : BaseComponent
     }
     private async Task LoadStoreroomManagers(int storeroomId)
     {
-        var baseUrl = Configuration[oa];
+        var baseUrl = Configuration[urlPrefixConfigKey];
         var httpResponse = await Http.GetAsync($"{baseUrl}/StoreroomManager/GetSrMgrsInOneSr?srId={storeroomId}");
         if (httpResponse.IsSuccessStatusCode)
         {
@@ -512,7 +512,7 @@ public class AddAStoreroomManager : BaseComponent
     }
     private async Task DeleteStoreroomManager(int srMgrId)
     {
-        var baseUrl = Configuration[oa];
+        var baseUrl = Configuration[urlPrefixConfigKey];
         var apiUrl = $"{baseUrl}/StoreroomManager/DeleteSrMgr";
         var content = JsonContent.Create(new TellaZa.Common.Auth.DtoWrapper<int>(srMgrId));
         var httpResponse = await Http.PostAsync(apiUrl,content);

@@ -43,7 +43,7 @@ public partial class AdminSelectCustomerStoreroom : BaseComponent
             StateHasChanged();
 			
             int customerId = Session.CustomerId ?? throw new InvalidOperationException("Customer ID is not available.");
-			string baseUrl = Configuration[oa];
+			string baseUrl = Configuration[urlPrefixConfigKey];
 			HttpResponseMessage response = await Http.GetAsync($"{baseUrl}/Storeroom/GetStoreroomStatisticInfo?customerId={customerId}&storeroomId={selectedStoreroomId}");
 
 

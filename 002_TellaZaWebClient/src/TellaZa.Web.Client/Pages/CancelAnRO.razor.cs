@@ -134,7 +134,7 @@ namespace TellaZa.Web.Client.Pages
 
 		private async Task FetchReplenishmentOrders(int storeroomId)
 		{
-			var apiUrl = Configuration[oa];
+			var apiUrl = Configuration[urlPrefixConfigKey];
 			var url = $"{apiUrl}/ReplenishmentOrder/GetAllROsInOneSr?srId={storeroomId}";
 			try
 			{

@@ -234,7 +234,7 @@ namespace TellaZa.Web.Client.Pages
             if (!storeroomId.HasValue)
                 return;
 
-            var serverUrl = this.Configuration[oa];
+            var serverUrl = this.Configuration[urlPrefixConfigKey];
             var url = $"{serverUrl}/StoreroomStock/GetStockStatus?srId={storeroomId}";
 
             try
@@ -266,7 +266,7 @@ namespace TellaZa.Web.Client.Pages
             if (!storeroomId.HasValue)
                 return;
 
-            var serverUrl = this.Configuration[oa];
+            var serverUrl = this.Configuration[urlPrefixConfigKey];
             var url = $"{serverUrl}/StoreroomWorkpack/CandidateProdSearch_AnonymousUser?srId={storeroomId}";
             
             try
@@ -335,7 +335,7 @@ namespace TellaZa.Web.Client.Pages
             issueStockInfo.Date = DateTime.Now;
 
 
-			var serverUrl = this.Configuration[oa];
+			var serverUrl = this.Configuration[urlPrefixConfigKey];
             // Send the POST request to the server.
             doing = true;
             var httpResponse = await Http.PostAsJsonAsync($"{serverUrl}/StoreroomWorkpack/IssueProductToAnonymousUser", issueStockInfo);

@@ -296,7 +296,7 @@ namespace TellaZa.Web.Client.Pages
 
         private async Task CheckStockStatus() {
             if (!storeroomId.HasValue) {return;}
-            string apiHost = Configuration[oa];
+            string apiHost = Configuration[urlPrefixConfigKey];
             string srchString = $"{apiHost}/StoreroomStock/GetStockStatus?srId={storeroomId}";
             try
             {
@@ -337,7 +337,7 @@ namespace TellaZa.Web.Client.Pages
                 return;
 
             // Fetch team member suggestions from API
-            string apiHost = Configuration[oa];
+            string apiHost = Configuration[urlPrefixConfigKey];
             var wpUserSearchUrl = $"{apiHost}/StoreroomWorkpack/WpUserSearchByName?srId={storeroomId}&beginPartial={workpackUserSearchString}";
             try
             {
@@ -375,7 +375,7 @@ namespace TellaZa.Web.Client.Pages
             selectedProduct = null;
             if (!storeroomId.HasValue) {return;}
             if (selectedTeamMember is not null) {
-                string apiHost = Configuration[oa];
+                string apiHost = Configuration[urlPrefixConfigKey];
                 var candPdtSrchUrl = $"{apiHost}/StoreroomWorkpack/CandidateProdSearch?srId={storeroomId}&wpUserId={selectedWpUserId}";
                 try
                 {
@@ -446,7 +446,7 @@ namespace TellaZa.Web.Client.Pages
             issueStockInfo.Date = DateTime.Now;
 
 
-            string apiHost = Configuration[oa];
+            string apiHost = Configuration[urlPrefixConfigKey];
             doing = true;
             var httpResponse = await Http.PostAsJsonAsync($"{apiHost}/StoreroomWorkpack/IssueProductsToTeamMember", issueStockInfo);
             doing = false;

@@ -61,7 +61,7 @@ namespace TellaZa.Web.Client.Pages
                 return;
             }
 
-            string url = Configuration[oa];
+            string url = Configuration[urlPrefixConfigKey];
             string get = $"{url}/StoreroomWorkpack/WpUserSearchByName?srId={storeroomId}&beginPartial={searchString}";
             try
             {
@@ -105,7 +105,7 @@ namespace TellaZa.Web.Client.Pages
                 return;
             }
 
-            string url = Configuration[oa];
+            string url = Configuration[urlPrefixConfigKey];
             string get = $"{url}/StoreroomWorkpack/IssueHistoryQuery?srId={storeroomId}&wpUserId={selectedWpUserId}";
 
             try
@@ -168,7 +168,7 @@ namespace TellaZa.Web.Client.Pages
             returnStockInfo.Date = DateTime.Now;
             returnStockInfo.RelatedTransactionId = selectedProduct.TransactionId;
 
-            string url = Configuration[oa];
+            string url = Configuration[urlPrefixConfigKey];
             doing = true;
             var httpResponse = await Http.PostAsJsonAsync(url + "/StoreroomWorkpack/ReturnProductsFromTeamMember", returnStockInfo);
             doing = false;
@@ -193,7 +193,7 @@ namespace TellaZa.Web.Client.Pages
         {
             if (selectedTeamMember != null)
             {
-                string url = Configuration[oa];
+                string url = Configuration[urlPrefixConfigKey];
                 string get = $"{url}/StoreroomWorkpack/IssueHistoryQuery?srId={storeroomId}&wpUserId={selectedWpUserId}";
 
                 try

@@ -164,7 +164,7 @@ namespace TellaZa.Web.Client.Pages
 		    doing = true;
 		    StateHasChanged();
 
-		    var baseUrl = Configuration[oa];
+		    var baseUrl = Configuration[urlPrefixConfigKey];
 		    var apiUrl = $"{baseUrl}/ReplenishmentOrder/GetLatestRoBySrId?srId={storeroomIdGlobal}";
 
 		    try
@@ -231,7 +231,7 @@ namespace TellaZa.Web.Client.Pages
 	        doing = true;
 		    StateHasChanged();
 	        
-	        var baseUrl = Configuration[oa];
+	        var baseUrl = Configuration[urlPrefixConfigKey];
 	        var apiUrl = $"{baseUrl}/ReplenishmentOrder/EnterPon";
 	        HttpResponseMessage response;
 	        try
@@ -288,7 +288,7 @@ namespace TellaZa.Web.Client.Pages
 			doing = true;
 		    StateHasChanged();
 		    
-		    var baseUrl = Configuration[oa];
+		    var baseUrl = Configuration[urlPrefixConfigKey];
 		    var apiUrl = $"{baseUrl}/ReplenishmentOrder/PlaceTheReplenishmentOrderNow?roId={roId}";
 		    HttpResponseMessage response;
 		    try
