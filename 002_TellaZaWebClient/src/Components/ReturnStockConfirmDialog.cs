@@ -106,14 +106,14 @@ namespace TellaZa.Web.Client.Components
 					else if (returnStatuses[issue] == ReturnStatus.Success)
 					{
 						__builder2.OpenComponent<MudIcon>(52);
-						__builder2.AddComponentParameter(53, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M9 16.17L4.83 12l-1.42 1.41L9 19 21 7l-1.41-1.41z\"/>");
+						__builder2.AddComponentParameter(53, "Icon", Icons.Material.Filled.Check);
 						__builder2.AddComponentParameter(54, "Color", MudBlazor.Color.Success);
 						__builder2.CloseComponent();
 					}
 					else if (returnStatuses[issue] == ReturnStatus.Error)
 					{
 						__builder2.OpenComponent<MudIcon>(55);
-						__builder2.AddComponentParameter(56, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M12 2C6.48 2 2 6.48 2 12s4.48 10 10 10 10-4.48 10-10S17.52 2 12 2zm1 15h-2v-2h2v2zm0-4h-2V7h2v6z\"/>");
+						__builder2.AddComponentParameter(56, "Icon", Icons.Material.Filled.Error);
 						__builder2.AddComponentParameter(57, "Color", MudBlazor.Color.Error);
 						__builder2.CloseComponent();
 					}

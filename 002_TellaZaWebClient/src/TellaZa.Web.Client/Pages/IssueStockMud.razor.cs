@@ -35,7 +35,7 @@ namespace TellaZa.Web.Client.Pages
 				__builder.OpenElement(5, "div");
 				__builder.AddAttribute(6, "class", "text-bg-primary p-3");
 				__builder.OpenComponent<MudIcon>(7);
-				__builder.AddComponentParameter(8, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M12 12c2.21 0 4-1.79 4-4s-1.79-4-4-4-4 1.79-4 4 1.79 4 4 4zm0 2c-2.67 0-8 1.34-8 4v2h16v-2c0-2.66-5.33-4-8-4z\"/>");
+				__builder.AddComponentParameter(8, "Icon", Icons.Material.Filled.Person);
 				__builder.CloseComponent();
 				__builder.AddMarkupContent(9, "\r\n\t\t\t\t");
 				__builder.AddMarkupContent(10, "<span>Issue to</span>");
