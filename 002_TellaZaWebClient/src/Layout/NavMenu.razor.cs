@@ -196,13 +196,10 @@ public class NavMenu : BaseComponent
 			return;
 		}
 
-        // Hardcoded to the IssueStockMode setting id
-        int id = 13;
+        int id = (int)TellaZa.Common.Enums.StoreroomSettingDef.IssueStockMode;
         string endpoint = $"/Repo/SettingValue?settingDefId={id}";
 
-		string reply = await GetFromServer<string>(endpoint);
-
-		issueStockMode = reply;
+		issueStockMode = await GetFromServer<string>(endpoint);
 
 		StateHasChanged();
      }

@@ -44,7 +44,7 @@ public partial class Transaction
     {
         get
         {
-            if (TransactionTypeId != 1) { return null; }
+            if (TransactionTypeId != (int)Enums.TransactionType.Issue) { return null; }
             return InverseRelatedTransactions.Sum(t => t.Qty);
         }
     }
@@ -52,7 +52,7 @@ public partial class Transaction
     public int? ReturnableQty {
         get
         {
-            if (TransactionTypeId != 1) { return null; }
+            if (TransactionTypeId != (int)Enums.TransactionType.Issue) { return null; }
             int returnedQty = InverseRelatedTransactions.Sum(t => t.Qty);
             return this.Qty - returnedQty;
 

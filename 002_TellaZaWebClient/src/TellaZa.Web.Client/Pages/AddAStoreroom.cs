@@ -355,7 +355,7 @@ namespace TellaZa.Web.Client.Pages
                 _ => InvokeAsync(() => CustomerSearchInput(e)),
                 null,
                 400, // Delay in milliseconds
-                -1  // Timer does not repeat
+                Timeout.Infinite  // Timer does not repeat
             );
         }
         private async Task CustomerSearchInput(ChangeEventArgs e)

@@ -34,7 +34,7 @@ namespace TellaZa.Web.Client.Pages
 		private void DebouncedCustomerSearchInput(ChangeEventArgs e)
 		{
 			_debounceTimer?.Dispose();
-			_debounceTimer = new System.Threading.Timer(async _ => await InvokeAsync(() => CustomerSearchInput(e)), null, 400, -1);
+			_debounceTimer = new System.Threading.Timer(async _ => await InvokeAsync(() => CustomerSearchInput(e)), null, 400, Timeout.Infinite);
 		}
 
 		private async Task CustomerSearchInput(ChangeEventArgs e)

@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using MudBlazor;
 using System.Net.Http.Json;
+using TellaZa.Common;
 using TellaZa.Common.Dto;
 using TellaZa.Web.Client.Components;
 using TellaZa.Common.Extensions;
@@ -26,7 +27,7 @@ public partial class ViewRoMud : BaseComponent
 
 	bool ponDirty => ponInput != (ro?.PurchaseOrderNumber ?? "");
 
-	Severity statusSeverity => ro?.Status == "Pending" ? Severity.Success : Severity.Warning;
+	Severity statusSeverity => ro?.Status == Constants.RoStatuses.PENDING ? Severity.Success : Severity.Warning;
 
 	protected override async Task OnInitializedAsync()
 	{
