@@ -303,18 +303,18 @@ public class ReturnStock : BaseComponent
         try
         {
             doing = true;
-            List<IssueHistoryResult> testResult = await Http.GetFromJsonAsync<List<IssueHistoryResult>>(searchUrl);
+            List<IssueHistoryResult> issueHistoryResults = await Http.GetFromJsonAsync<List<IssueHistoryResult>>(searchUrl);
             doing = false;
 
-            if (testResult != null)
+            if (issueHistoryResults != null)
             {
-                if (testResult.Count == 0)
+                if (issueHistoryResults.Count == 0)
                 {
                     await JSRuntime.InvokeVoidAsync("alert", "In this Storeroom, no previous Issue Stock to Anonymous User Transaction Happened before, so can not Return Stock! You need to first Issue Stock to Anonymous User first and then come back here to Return Stock!");
                 }
                 else
                 {
-                    productSearchResults = testResult;
+                    productSearchResults = issueHistoryResults;
                 }
             }
             else

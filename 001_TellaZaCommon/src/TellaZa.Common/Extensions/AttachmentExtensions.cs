@@ -10,5 +10,5 @@ public static class AttachmentExtensions
     public static string GetSrc(this ProductBto product) => $"https://www.shop.example/imagecache/ii_1_{product.AttachmentId}_5.png";
     public static string GetSrc(this Category category) => $"https://www.shop.example/imagecache/ci_1_{category.AttachmentId}_5.png";
 
-    public static string GetSrc(this Workpack c) => "/img/workpack.webp";
+    public static string GetSrc(this Workpack workpack) => "/img/workpack.webp";
 }

@@ -5,7 +5,7 @@ using TellaZa.Web.Client.Services;
 
 namespace TellaZa.Web.Client.Components
 {
-	public class SsUserName : ComponentBase, IDisposable
+	public class SxUserName : ComponentBase, IDisposable
 	{
 		[Inject]
 		private ISessionService Session { get; set; } = default!;

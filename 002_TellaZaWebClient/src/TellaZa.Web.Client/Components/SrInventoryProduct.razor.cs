@@ -242,11 +242,11 @@ public class SrInventoryProduct : BaseComponent
 		var needsConfirmation = product.ChildProducts.Any(c => c.AlertQty != product.AlertQty || c.TargetQty != product.TargetQty);
 		if (needsConfirmation)
 		{
-			var alertAlert = (product.AlertQty.HasValue ? $"set the Alert Threshold to {product.AlertQty}" : "remove alerts");
-			var alertTarget = (product.TargetQty.HasValue ? $"set the Target Stock to {product.TargetQty}" : "remove target stock");
+			var alertAction = (product.AlertQty.HasValue ? $"set the Alert Threshold to {product.AlertQty}" : "remove alerts");
+			var targetAction = (product.TargetQty.HasValue ? $"set the Target Stock to {product.TargetQty}" : "remove target stock");
 
-			var everything = $"This will {alertAlert} and {alertTarget} for all sizes.";
-			if (!(await JsRuntime.InvokeAsync<bool>("confirm", everything))) return;
+			var message = $"This will {alertAction} and {targetAction} for all sizes.";
+			if (!(await JsRuntime.InvokeAsync<bool>("confirm", message))) return;
 		}
 
 		product.ApplyStockThresholdsToChildren();

@@ -261,7 +261,7 @@ namespace TellaZa.Web.Client.Pages
     //Functions that respond to events triggered by user interactioons. And other functions that serves UI needs。
     private async Task HandleSubmit()
         {
-            // Check if the storeroom name is nullorwhitcTmpsearch
+            // Check if the storeroom name is null or whitespace
             if (string.IsNullOrWhiteSpace(storeroom.Name))
             {
                 await JSRuntime.InvokeVoidAsync("alert", "Storeroom name cannot be empty.");

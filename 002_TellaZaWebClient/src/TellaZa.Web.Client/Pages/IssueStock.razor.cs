@@ -33,8 +33,8 @@ namespace TellaZa.Web.Client.Pages
 
 			if (!this.Session.StoreroomManagerId.HasValue && this.firstRender)
 			{
-				var s = "You must be assigned as a Storeroom Manager for this storeroom to perform this.";
-				this.JSRuntime.InvokeVoidAsync("alert", new[] { s });
+				var notManagerMessage = "You must be assigned as a Storeroom Manager for this storeroom to perform this.";
+				this.JSRuntime.InvokeVoidAsync("alert", new[] { notManagerMessage });
 
 				this.firstRender = false;
 			}
@@ -101,12 +101,12 @@ namespace TellaZa.Web.Client.Pages
                             foreach (var child in product.ChildProducts)
                             {
                                 bool selected = child.Selected;
-                                string? c = selected ? "selected" : "";
-                                string? i = selected ? "✓" : "○";
+                                string? selectedClass = selected ? "selected" : "";
+                                string? selectorMark = selected ? "✓" : "○";
                                 __builder.OpenElement(42, "div");
                                 __builder.AddAttribute(43, "class", "ProductSelectorWrapper col-12 col-lg-6");
                                 __builder.OpenElement(44, "div");
-                                __builder.AddAttribute(45, "class", "ProductSelector " + c);
+                                __builder.AddAttribute(45, "class", "ProductSelector " + selectedClass);
                                 __builder.AddAttribute(46, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => SelectProduct(child)));
                                 __builder.OpenElement(47, "div");
                                 __builder.AddAttribute(48, "class", "Product row");
@@ -147,7 +147,7 @@ namespace TellaZa.Web.Client.Pages
                                 __builder.AddAttribute(77, "class", "col-xl-2 col-3");
                                 __builder.OpenElement(78, "div");
                                 __builder.AddAttribute(79, "class", "Selector");
-                                __builder.AddContent(80, (MarkupString)i);
+                                __builder.AddContent(80, (MarkupString)selectorMark);
                                 __builder.CloseElement();
                                 __builder.CloseElement();
                                 __builder.CloseElement();

@@ -297,11 +297,11 @@ namespace TellaZa.Web.Client.Pages
         private async Task CheckStockStatus() {
             if (!storeroomId.HasValue) {return;}
             string apiHost = Configuration[urlPrefixConfigKey];
-            string srchString = $"{apiHost}/StoreroomStock/GetStockStatus?srId={storeroomId}";
+            string url = $"{apiHost}/StoreroomStock/GetStockStatus?srId={storeroomId}";
             try
             {
                 doing = true;
-                string originalStatus = await Http.GetStringAsync(srchString);
+                string originalStatus = await Http.GetStringAsync(url);
                 doing = false;
                 if (originalStatus == "Product Emtpy") {
                     await JSRuntime.InvokeVoidAsync("alert", "This storeroom has no product allocated, please go to Settings - Assign Products to add product first!");

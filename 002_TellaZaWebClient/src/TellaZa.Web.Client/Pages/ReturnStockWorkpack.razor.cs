@@ -62,11 +62,11 @@ namespace TellaZa.Web.Client.Pages
             }
 
             string url = Configuration[urlPrefixConfigKey];
-            string get = $"{url}/StoreroomWorkpack/WpUserSearchByName?srId={storeroomId}&beginPartial={searchString}";
+            string searchUrl = $"{url}/StoreroomWorkpack/WpUserSearchByName?srId={storeroomId}&beginPartial={searchString}";
             try
             {
                 doing = true;
-                var httpResponse = await Http.GetFromJsonAsync<List<IsWpUser>>(get);
+                var httpResponse = await Http.GetFromJsonAsync<List<IsWpUser>>(searchUrl);
                 doing = false;
 
                 if (httpResponse != null)
@@ -106,12 +106,12 @@ namespace TellaZa.Web.Client.Pages
             }
 
             string url = Configuration[urlPrefixConfigKey];
-            string get = $"{url}/StoreroomWorkpack/IssueHistoryQuery?srId={storeroomId}&wpUserId={selectedWpUserId}";
+            string searchUrl = $"{url}/StoreroomWorkpack/IssueHistoryQuery?srId={storeroomId}&wpUserId={selectedWpUserId}";
 
             try
             {
                 doing = true;
-                var httpResponse = await Http.GetFromJsonAsync<List<IssueHistoryResult>>(get);
+                var httpResponse = await Http.GetFromJsonAsync<List<IssueHistoryResult>>(searchUrl);
                 doing = false;
 
                 if (httpResponse != null)
@@ -182,8 +182,8 @@ namespace TellaZa.Web.Client.Pages
             }
             else
             {
-                var successMessage = await httpResponse.Content.ReadAsStringAsync();
-                await JSRuntime.InvokeVoidAsync("alert", successMessage);
+                var errorMessage = await httpResponse.Content.ReadAsStringAsync();
+                await JSRuntime.InvokeVoidAsync("alert", errorMessage);
                 Console.Error.WriteLine($"Failed to return stock. Status code: {httpResponse.StatusCode}");
                 await RefreshTable();
             }
@@ -194,11 +194,11 @@ namespace TellaZa.Web.Client.Pages
             if (selectedTeamMember != null)
             {
                 string url = Configuration[urlPrefixConfigKey];
-                string get = $"{url}/StoreroomWorkpack/IssueHistoryQuery?srId={storeroomId}&wpUserId={selectedWpUserId}";
+                string searchUrl = $"{url}/StoreroomWorkpack/IssueHistoryQuery?srId={storeroomId}&wpUserId={selectedWpUserId}";
 
                 try
                 {
-                    var httpResponse = await Http.GetFromJsonAsync<List<IssueHistoryResult>>(get);
+                    var httpResponse = await Http.GetFromJsonAsync<List<IssueHistoryResult>>(searchUrl);
                     if (httpResponse != null)
                     {
                         productSearchResults = httpResponse;

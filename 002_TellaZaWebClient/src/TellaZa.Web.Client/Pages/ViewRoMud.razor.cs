@@ -53,10 +53,10 @@ public partial class ViewRoMud : BaseComponent
 
 		if (ro != null)
 		{
-			var linePricesTask = LoadCalculatedLines();
+			var calculatedLinesTask = LoadCalculatedLines();
 			var queuedTask = LoadQueuedOrders();
 
-			await Task.WhenAll(linePricesTask, queuedTask);
+			await Task.WhenAll(calculatedLinesTask, queuedTask);
 		}
 	}
 
