@@ -64,9 +64,7 @@ namespace TellaZa.Web.Client.Components
 					__builder2.AddContent(34, issue.Qty);
 					__builder2.AddContent(35, " issued");
 					__builder2.CloseElement();
-					var returnableQty = issue.ReturnableQty;
-					var qty = issue.Qty;
-					if (!(returnableQty.GetValueOrDefault() == qty & returnableQty.HasValue))
+					if (issue.ReturnableQty != issue.Qty)
 					{
 						__builder2.OpenElement(36, "span");
 						__builder2.AddAttribute(37, "class", "text-info");
@@ -154,7 +152,7 @@ namespace TellaZa.Web.Client.Components
 				else if (globalReturnStatus == ReturnStatus.Busy)
 				{
 					__builder2.OpenComponent<MudButton>(75);
-					__builder2.AddComponentParameter(76, "Disabled", (object?)true);
+					__builder2.AddComponentParameter(76, "Disabled", true);
 					__builder2.AddAttribute(77, "ChildContent", (RenderFragment)((RenderTreeBuilder __builder3) => {
 						__builder3.OpenComponent<Loader>(78);
 						__builder3.AddComponentParameter(79, "Text", "Returning Stock");

@@ -122,7 +122,7 @@ public class NavMenu : BaseComponent
 			foreach (Storeroom storeroom in storerooms)
 			{
 				builder.OpenElement(15, "option");
-				builder.AddAttribute(16, "value", (object)storeroom.Id);
+				builder.AddAttribute(16, "value", storeroom.Id);
 				builder.AddAttribute(17, "selected", storeroom.Id == Session.CurrentStoreroomId);
 				builder.AddContent(18, storeroom.Name);
 				builder.CloseElement();

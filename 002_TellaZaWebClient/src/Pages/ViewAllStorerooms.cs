@@ -44,8 +44,7 @@ namespace TellaZa.Web.Client.Pages
 
             if (response.IsSuccessStatusCode)
             {
-                var storerooms = await response.Content.ReadFromJsonAsync<List<Storeroom>>();
-                allStorerooms = storerooms;
+                allStorerooms = await response.Content.ReadFromJsonAsync<List<Storeroom>>();
             }
             else
             {

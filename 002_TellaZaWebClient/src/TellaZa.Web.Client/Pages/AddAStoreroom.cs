@@ -247,8 +247,7 @@ namespace TellaZa.Web.Client.Pages
             var response = await Http.GetAsync($"{urlPrefix}/Storeroom/GetAllStorerooms");
             if (response.IsSuccessStatusCode)
             {
-                Storeroom[]? tmpRtn = await response.Content.ReadFromJsonAsync<Storeroom[]>();
-                srListJsonRtn = tmpRtn;
+                srListJsonRtn = await response.Content.ReadFromJsonAsync<Storeroom[]>();
             }
             else
             {

@@ -501,8 +501,7 @@ public class AddAStoreroomManager : BaseComponent
         var httpResponse = await Http.GetAsync($"{baseUrl}/StoreroomManager/GetSrMgrsInOneSr?srId={storeroomId}");
         if (httpResponse.IsSuccessStatusCode)
         {
-            var srListJson = await httpResponse.Content.ReadFromJsonAsync<StoreroomManager[]>();
-            srListJsonRtn = srListJson;
+            srListJsonRtn = await httpResponse.Content.ReadFromJsonAsync<StoreroomManager[]>();
         }
         else
         {

@@ -81,7 +81,7 @@ namespace TellaZa.Web.Client.Pages
 				if (mode == ViewMode.WpImport)
 				{
 					builder.OpenComponent<SrImportWpProducts>(82);
-					builder.AddComponentParameter(83, "ExcludeProductIds", (IEnumerable<int>)leafProductIds);
+					builder.AddComponentParameter(83, "ExcludeProductIds", leafProductIds);
 					builder.AddComponentParameter(84, "OnSelectionSubmitted",
 						EventCallback.Factory.Create<IEnumerable<Product>>(this, AddProducts));
 					builder.CloseComponent();

@@ -319,8 +319,7 @@ public class ManualStockTake : BaseComponent
             }
 
             var url = $"StockTake/GetStoreroomStocks?srId={srId}";
-            var result = await GetFromServer<List<Stock>>(url);
-            stocks = result;
+            stocks = await GetFromServer<List<Stock>>(url);
         }
         catch (Exception ex)
         {

@@ -93,7 +93,7 @@ namespace TellaZa.Web.Client.Pages
 		    __builder.CloseElement();
 		    __builder.AddMarkupContent(37, "\r\n\r\n\t");
 		    __builder.OpenComponent<TellaZa.Web.Client.Components.OrderLinesTable>(38);
-		    __builder.AddComponentParameter(39, "StoreroomId", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(this.storeroomIdGlobal));
+		    __builder.AddComponentParameter(39, "StoreroomId", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(this.storeroomIdGlobal));
 		    __builder.CloseComponent();
 		    __builder.AddMarkupContent(40, "\r\n\r\n\t");
 		    __builder.OpenElement(41, "button");

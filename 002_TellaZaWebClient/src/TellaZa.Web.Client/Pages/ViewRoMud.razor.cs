@@ -41,9 +41,7 @@ public partial class ViewRoMud : BaseComponent
 
 		try
 		{
-			var pendingRo = await GetFromServer<ReplenishmentOrder>("ReplenishmentOrder/GetPending");
-
-			ro = pendingRo;
+			ro = await GetFromServer<ReplenishmentOrder>("ReplenishmentOrder/GetPending");
 			ponInput = ro.PurchaseOrderNumber ?? "";
 		}
 		catch (System.Exception ex)
@@ -66,9 +64,7 @@ public partial class ViewRoMud : BaseComponent
 		calculatedLines = null;
 		try
 		{
-			var lines = await GetFromServer<List<OrderLine>>("ReplenishmentOrder/CalculateLines");
-
-			calculatedLines = lines;
+			calculatedLines = await GetFromServer<List<OrderLine>>("ReplenishmentOrder/CalculateLines");
 		}
 		catch (Exception ex)
 		{
@@ -86,9 +82,7 @@ public partial class ViewRoMud : BaseComponent
 		queuedOrders = null;
 		try
 		{
-			var orders = await GetFromServer<List<Order>>("ReplenishmentOrder/GetQueuedOrders");
-
-			queuedOrders = orders;
+			queuedOrders = await GetFromServer<List<Order>>("ReplenishmentOrder/GetQueuedOrders");
 		}
 		catch (Exception ex)
 		{

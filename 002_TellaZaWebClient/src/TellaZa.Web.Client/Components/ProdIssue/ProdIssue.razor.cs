@@ -18,7 +18,7 @@ public partial class ProdIssue : ComponentBase
 
 	void ChangeQty(ChangeEventArgs args)
 	{
-		var ok = int.TryParse($"{args.Value}", out var qty);
+		int.TryParse($"{args.Value}", out var qty);
 
 		if (qty == 0 && hasQty)
 		{

@@ -20,7 +20,7 @@ public partial class ProdQty : ComponentBase
 	void ChangeQty(ChangeEventArgs args)
 	{
 
-		var ok = int.TryParse($"{args.Value}", out var qty);
+		int.TryParse($"{args.Value}", out var qty);
 		if (qty == 0 && hasQty)
 		{
 			ProductQtys.Remove(Product.Id);
