@@ -354,6 +354,12 @@ public class ReturnStock : BaseComponent
             return;
         }
 
+        if (!storeroomManagerId.HasValue)
+        {
+            await JSRuntime.InvokeVoidAsync("alert", "You must be assigned as a Storeroom Manager for this storeroom to perform this.");
+            return;
+        }
+
         returnStockInfo.StoreroomId = storeroomId ?? throw new Exception("No storeroomId in Session");
         returnStockInfo.StoreroomManagerId = storeroomManagerId ?? throw new Exception("No storeroomManagerId in Session");
         returnStockInfo.ProductId = selectedProduct.ProductId;
@@ -363,11 +369,22 @@ public class ReturnStock : BaseComponent
         String serverUrl = Configuration[urlPrefixConfigKey];
 
         doing = true;
-        HttpResponseMessage httpResponse = await Http.PostAsJsonAsync($"{serverUrl}/StoreroomWorkpack/ReturnProductFromAnonymousUser", returnStockInfo);
+        HttpResponseMessage httpResponse;
+        try
+        {
+            httpResponse = await Http.PostAsJsonAsync($"{serverUrl}/StoreroomWorkpack/ReturnProductFromAnonymousUser", returnStockInfo);
+        }
+        catch (Exception ex)
+        {
+            doing = false;
+            await JSRuntime.InvokeVoidAsync("alert", ex.Message);
+            return;
+        }
         doing = false;
 
         if (httpResponse.IsSuccessStatusCode)
         {
+            selectedProduct = null;
             var responseText = await httpResponse.Content.ReadAsStringAsync();
             await JSRuntime.InvokeVoidAsync("alert", responseText);
             Console.WriteLine("Stock returned successfully.");

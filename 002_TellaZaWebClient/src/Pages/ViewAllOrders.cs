@@ -78,6 +78,7 @@ namespace TellaZa.Web.Client.Pages
             catch (Exception ex)
             {
                 Console.Error.WriteLine($"Error fetching orders: {ex.Message}");
+                await JSRuntime.InvokeVoidAsync("alert", $"Error fetching orders: {ex.Message}");
                 orders = new List<ReplenishmentOrder>();
             }
             finally

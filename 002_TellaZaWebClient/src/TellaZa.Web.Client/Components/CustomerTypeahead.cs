@@ -114,11 +114,13 @@ public class CustomerTypeahead : BaseComponent
 		{
 			availableCustomers.Clear();
 			loadCustomersTask = null;
+			await InvokeAsync(StateHasChanged);
 			return;
 		}
 
 		var taskInstance = SearchCustomers(customerSearchString);
 		loadCustomersTask = taskInstance;
+		await InvokeAsync(StateHasChanged);
 		var result = await taskInstance;
 		if (loadCustomersTask == taskInstance)
 		{

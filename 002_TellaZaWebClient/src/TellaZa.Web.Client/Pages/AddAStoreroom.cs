@@ -286,7 +286,17 @@ namespace TellaZa.Web.Client.Pages
             //Send data back
             var urlPrefix = Configuration[urlPrefixConfigKey];
             doing = true;
-            var response = await Http.PostAsJsonAsync($"{urlPrefix}/Storeroom/AddAStoreroom", storeroom);
+            HttpResponseMessage response;
+            try
+            {
+                response = await Http.PostAsJsonAsync($"{urlPrefix}/Storeroom/AddAStoreroom", storeroom);
+            }
+            catch (Exception ex)
+            {
+                doing = false;
+                Console.Error.WriteLine("Failed to add storeroom: " + ex.Message);
+                return;
+            }
             doing = false;
             if (response.IsSuccessStatusCode)
             {
@@ -402,7 +412,17 @@ namespace TellaZa.Web.Client.Pages
             // Create a content for the POST request
             var jsonContent = JsonContent.Create(new { StoreroomID = storeroomId });
             doing = true;
-            var response = await Http.PostAsync($"{urlPrefix}/Storeroom/DeleteStoreroom", jsonContent);
+            HttpResponseMessage response;
+            try
+            {
+                response = await Http.PostAsync($"{urlPrefix}/Storeroom/DeleteStoreroom", jsonContent);
+            }
+            catch (Exception ex)
+            {
+                doing = false;
+                Console.Error.WriteLine("Failed to delete storeroom: " + ex.Message);
+                return;
+            }
             doing = false;
             if (response.IsSuccessStatusCode)
             {

@@ -402,6 +402,7 @@ public class AddAStoreroomManager : BaseComponent
         // Only fetch suggestions if at least 1 character is entered
         if (loginCodeSearchString.Length < 1)
         {
+            loginCodeSearchResults.Clear();
             return;
         }
 

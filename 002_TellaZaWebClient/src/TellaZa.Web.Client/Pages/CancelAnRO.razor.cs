@@ -57,6 +57,7 @@ namespace TellaZa.Web.Client.Pages
 			}
 			catch (Exception ex)
 			{
+				doing = false;
 				Console.Error.WriteLine("Error fetching customers: " + ex.Message);
 				customerSearchResults.Clear();
 			}
@@ -162,6 +163,11 @@ namespace TellaZa.Web.Client.Pages
 			}
 			catch (Exception ex)
 			{
+				doing = false;
+				roId = 0;
+				poNumber = "";
+				customerName = "";
+				status = "";
 				Console.Error.WriteLine("Error fetching replenishment orders: " + ex.Message);
 			}
 		}

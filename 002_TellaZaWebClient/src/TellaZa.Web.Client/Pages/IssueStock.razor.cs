@@ -338,7 +338,17 @@ namespace TellaZa.Web.Client.Pages
 			var serverUrl = this.Configuration[urlPrefixConfigKey];
             // Send the POST request to the server.
             doing = true;
-            var httpResponse = await Http.PostAsJsonAsync($"{serverUrl}/StoreroomWorkpack/IssueProductToAnonymousUser", issueStockInfo);
+            HttpResponseMessage httpResponse;
+            try
+            {
+                httpResponse = await Http.PostAsJsonAsync($"{serverUrl}/StoreroomWorkpack/IssueProductToAnonymousUser", issueStockInfo);
+            }
+            catch (Exception ex)
+            {
+                doing = false;
+                await JSRuntime.InvokeVoidAsync("alert", ex.Message);
+                return;
+            }
             doing = false;
             if (httpResponse.IsSuccessStatusCode)
             {

@@ -338,7 +338,7 @@ namespace TellaZa.Web.Client.Pages
 
             // Fetch team member suggestions from API
             string apiHost = Configuration[urlPrefixConfigKey];
-            var wpUserSearchUrl = $"{apiHost}/StoreroomWorkpack/WpUserSearchByName?srId={storeroomId}&beginPartial={workpackUserSearchString}";
+            var wpUserSearchUrl = $"{apiHost}/StoreroomWorkpack/WpUserSearchByName?srId={storeroomId}&beginPartial={Uri.EscapeDataString(workpackUserSearchString)}";
             try
             {
                 doing = true;
@@ -448,7 +448,17 @@ namespace TellaZa.Web.Client.Pages
 
             string apiHost = Configuration[urlPrefixConfigKey];
             doing = true;
-            var httpResponse = await Http.PostAsJsonAsync($"{apiHost}/StoreroomWorkpack/IssueProductsToTeamMember", issueStockInfo);
+            HttpResponseMessage httpResponse;
+            try
+            {
+                httpResponse = await Http.PostAsJsonAsync($"{apiHost}/StoreroomWorkpack/IssueProductsToTeamMember", issueStockInfo);
+            }
+            catch (Exception ex)
+            {
+                doing = false;
+                await JSRuntime.InvokeVoidAsync("alert", ex.Message);
+                return;
+            }
             doing = false;
 
             if (httpResponse.IsSuccessStatusCode){

@@ -36,6 +36,7 @@ public class ManualStockTake : BaseComponent
 
     private Dictionary<int, int> productQtyDict = [];
     private string? stockTakeComments = "";
+    private bool submittingStockTake;
 
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
     {
@@ -308,7 +309,6 @@ public class ManualStockTake : BaseComponent
 
     private async Task LoadStocks()
     {
-        error = null;
         stocks = null;
 
         try
@@ -344,6 +344,12 @@ public class ManualStockTake : BaseComponent
 
     private async Task CompleteStockTake()
     {
+        if (submittingStockTake)
+        {
+            return;
+        }
+
+        submittingStockTake = true;
         error = null;
 
         try
@@ -378,6 +384,10 @@ public class ManualStockTake : BaseComponent
         catch (Exception ex)
         {
             error = ex.Message;
+        }
+        finally
+        {
+            submittingStockTake = false;
         }
     }
 

@@ -62,7 +62,7 @@ namespace TellaZa.Web.Client.Pages
             }
 
             string url = Configuration[urlPrefixConfigKey];
-            string searchUrl = $"{url}/StoreroomWorkpack/WpUserSearchByName?srId={storeroomId}&beginPartial={searchString}";
+            string searchUrl = $"{url}/StoreroomWorkpack/WpUserSearchByName?srId={storeroomId}&beginPartial={Uri.EscapeDataString(searchString)}";
             try
             {
                 doing = true;
@@ -160,6 +160,12 @@ namespace TellaZa.Web.Client.Pages
                 return;
             }
 
+            if (!storeroomManagerId.HasValue)
+            {
+                await JSRuntime.InvokeVoidAsync("alert", "You must be assigned as a Storeroom Manager for this storeroom to perform this.");
+                return;
+            }
+
             returnStockInfo.StoreroomId = storeroomId ?? throw new Exception("No storeroomId in Session");
             returnStockInfo.StoreroomManagerId = storeroomManagerId ?? throw new Exception("No storeroomManagerId in Session");
             returnStockInfo.ProductId = selectedProduct.ProductId;
@@ -170,11 +176,22 @@ namespace TellaZa.Web.Client.Pages
 
             string url = Configuration[urlPrefixConfigKey];
             doing = true;
-            var httpResponse = await Http.PostAsJsonAsync(url + "/StoreroomWorkpack/ReturnProductsFromTeamMember", returnStockInfo);
+            HttpResponseMessage httpResponse;
+            try
+            {
+                httpResponse = await Http.PostAsJsonAsync(url + "/StoreroomWorkpack/ReturnProductsFromTeamMember", returnStockInfo);
+            }
+            catch (Exception ex)
+            {
+                doing = false;
+                await JSRuntime.InvokeVoidAsync("alert", ex.Message);
+                return;
+            }
             doing = false;
 
             if (httpResponse.IsSuccessStatusCode)
             {
+                selectedProduct = null;
                 var successMessage = await httpResponse.Content.ReadAsStringAsync();
                 await JSRuntime.InvokeVoidAsync("alert", successMessage);
                 Console.WriteLine("Stock returned successfully.");

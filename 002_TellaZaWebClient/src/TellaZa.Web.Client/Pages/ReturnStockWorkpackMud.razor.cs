@@ -68,7 +68,7 @@ namespace TellaZa.Web.Client.Pages
 		{
 			currentSearchTerm = searchString;
 
-			var response = await GetFromServer<List<TeamMember>>($"/StoreroomWorkpack/SearchTeamMembers?searchString={searchString}", token);
+			var response = await GetFromServer<List<TeamMember>>($"/StoreroomWorkpack/SearchTeamMembers?searchString={Uri.EscapeDataString(searchString)}", token);
 
 			return response ?? new List<TeamMember>();
 		}

@@ -40,6 +40,7 @@ namespace TellaZa.Web.Client.Pages
 				return;
 			}
 			
+			storeroomLoadError = null;
 			try
 			{
 				var url = "/StoreroomSetting/GetStoreroomWithSettings";

@@ -41,7 +41,7 @@ public partial class ViewRoMud : BaseComponent
 
 		try
 		{
-			ro = await GetFromServer<ReplenishmentOrder>("ReplenishmentOrder/GetPending");
+			ro = await GetFromServer<ReplenishmentOrder>("ReplenishmentOrder/GetPending") ?? throw new Exception("There is no pending replenishment order.");
 			ponInput = ro.PurchaseOrderNumber ?? "";
 		}
 		catch (System.Exception ex)

@@ -37,7 +37,7 @@ public partial class Reports : BaseComponent
 	private List<Customer> availableCustomers = new List<Customer>();
 	private Customer? selectedCustomer;
 	private bool loadingCustomers => loadCustomersTask?.IsCompleted == false;
-	private string customerSearchClass => selectedCustomer != null ? "bg-succes-subtle" : "";
+	private string customerSearchClass => selectedCustomer != null ? "bg-success-subtle" : "";
 
 	// Storerooms fetched by choosing a customer
 	private Dictionary<int, Storeroom> availableStorerooms = new Dictionary<int, Storeroom>();
@@ -109,11 +109,13 @@ public partial class Reports : BaseComponent
 		{
 			availableCustomers.Clear();
 			loadCustomersTask = null;
+			await InvokeAsync(StateHasChanged);
 			return;
 		}
 
 		var localTask = SearchCustomers(customerSearchString);
 		loadCustomersTask = localTask;
+		await InvokeAsync(StateHasChanged);
 		var customers = await localTask;
 
 		// If a new search has been done, ignore these results
