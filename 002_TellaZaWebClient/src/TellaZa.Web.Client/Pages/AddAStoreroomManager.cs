@@ -470,7 +470,17 @@ public class AddAStoreroomManager : BaseComponent
     {
         var baseUrl = Configuration[urlPrefixConfigKey];
         doing = true;
-        var httpResponse = await Http.PostAsJsonAsync($"{baseUrl}/StoreroomManager/AddAStoreroomManager", srMgr);
+        HttpResponseMessage httpResponse;
+        try
+        {
+            httpResponse = await Http.PostAsJsonAsync($"{baseUrl}/StoreroomManager/AddAStoreroomManager", srMgr);
+        }
+        catch (Exception ex)
+        {
+            doing = false;
+            await JSRuntime.InvokeVoidAsync("alert", $"Error: {ex.Message}");
+            return;
+        }
         doing = false;
 
         if (httpResponse.IsSuccessStatusCode)

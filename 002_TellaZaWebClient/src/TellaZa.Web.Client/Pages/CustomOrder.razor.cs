@@ -47,7 +47,17 @@ namespace TellaZa.Web.Client.Pages
 			CleanOrder(order);
 			var uri = $"/ReplenishmentOrder/PlaceStandaloneOrder";
 			doing = true;
-			var response = await Http.PostAsJsonAsync(uri, order);
+			HttpResponseMessage response;
+			try
+			{
+				response = await Http.PostAsJsonAsync(uri, order);
+			}
+			catch (Exception ex)
+			{
+				doing = false;
+				await JSRuntime.InvokeVoidAsync("alert", "Process Failed. " + ex.Message);
+				return;
+			}
 			doing = false;
 			StateHasChanged();
 			if (response.IsSuccessStatusCode)
@@ -74,7 +84,17 @@ namespace TellaZa.Web.Client.Pages
 			CleanOrder(order);
 			var uri = $"/ReplenishmentOrder/PlaceBundleOrder";
 			doing = true;
-			var response = await Http.PostAsJsonAsync(uri, order);
+			HttpResponseMessage response;
+			try
+			{
+				response = await Http.PostAsJsonAsync(uri, order);
+			}
+			catch (Exception ex)
+			{
+				doing = false;
+				await JSRuntime.InvokeVoidAsync("alert", "Process Failed. " + ex.Message);
+				return;
+			}
 			doing = false;
 			StateHasChanged();
 			if (response.IsSuccessStatusCode)
