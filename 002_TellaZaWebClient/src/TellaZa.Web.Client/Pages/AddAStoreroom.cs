@@ -374,6 +374,8 @@ namespace TellaZa.Web.Client.Pages
             // Only proceed with an API call if there is at least 1 character in the search string
             if (searchString.Length < 1)
             {
+                customerSearchResults.Clear();
+                StateHasChanged();
                 return;
             }
 

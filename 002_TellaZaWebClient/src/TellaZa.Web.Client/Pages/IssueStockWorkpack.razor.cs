@@ -334,7 +334,11 @@ namespace TellaZa.Web.Client.Pages
             var workpackUserSearchString = e.Value?.ToString() ?? string.Empty;
 
             if (workpackUserSearchString.Length < 1)
+            {
+                teamMemberSearchResults.Clear();
+                StateHasChanged();
                 return;
+            }
 
             // Fetch team member suggestions from API
             string apiHost = Configuration[urlPrefixConfigKey];

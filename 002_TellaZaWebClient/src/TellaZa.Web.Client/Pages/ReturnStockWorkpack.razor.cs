@@ -58,6 +58,7 @@ namespace TellaZa.Web.Client.Pages
             if (searchString.Length == 0)
             {
                 teamMemberSearchResults.Clear();
+                StateHasChanged();
                 return;
             }
 
